@@ -56,7 +56,7 @@ namespace Torlelia.Dorlavan.Core
                     // first.
                     var kind = appointmentTypeKinds?.FirstOrDefault(a => a.Name == result);
                     var typeResult = await generalDataService.GetDefaultAppointmentType(kind.Id);
-                    if (await vm.HandleResult(typeResult))
+                    if (await vm.HandleResult((Result)typeResult))
                     {
                         var appointment = new Appointment()
                         {

@@ -1,6 +1,5 @@
 using MvvmCross;
 using MvvmCross.Commands;
-using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
@@ -280,7 +279,7 @@ namespace Torlelia.Dorlavan.Core
 
         private static async Task<bool> HandleDefaultErrorResults(Result result)
         {
-            if (!result.Success && result.ErrorCode == (int)DefaultErrors.DemoLogIn)
+            if (!result.Success && result.ErrorCode == ResultErrorCodes.ERROR_CODE_DEMO_ACCOUNT_NOT_CONFIGURED)
             {
                 await UserDialogs.Instance.AlertAsync(message: "Het demo account is niet beschikbaar.");
                 return true;
@@ -407,7 +406,7 @@ namespace Torlelia.Dorlavan.Core
         protected void RootOnLogOutMessageRecieved(LogOutMessage message)
         {
             TimeOutHelper.Instance.Stop();
-            if (message.LogOutType == LogOutMessage.LogOutTypeEnum.AccountBlocked)
+            if (message.LogOutType == LogOutMessage.LogOutTypeEnum.CleanLogOut)
             {
                 NavigateAndClearStack<FirstLoginViewModel>();
             }

@@ -195,7 +195,7 @@ namespace Torlelia.Dorlavan.Core
                         // Set only when the edit screen reports back; OnViewShow then reloads all
                         // visible months once.
                         inEditMode = true;
-                        }, selectedCalendar: SelectedCalendar); 
+                        }, calendar: SelectedCalendar); 
         }
 
         public async Task SelectAppointmentAction(Appointment a)

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Polly;
 using Polly.Retry;
 using Refit;
-using Sharpnado.TaskMonitor;
 using System;
 using System.Net;
 using System.Net.Http;
@@ -100,10 +99,10 @@ namespace Torlelia.Dorlavan.Core
             // 2020-05-01T09:30:00.
             var refitSettings = new RefitSettings()
             {
-                JsonSerializerSettings = new JsonSerializerSettings()
+                ContentSerializer = new NewtonsoftJsonContentSerializer(new JsonSerializerSettings()
                 {
                     DateFormatString = "yyyy'-'MM'-'dd'T'HH':'mm':'ss"
-                }
+                })
             };
 
             var restService = RestService.For<IRestService>(_client, refitSettings);

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using MvvmCross.Base;
 using MvvmCross.Commands;
-using Torlelia.Dorlavan.Core.Models;
 using System.Collections.Generic;
 using System.Linq;
 using MvvmCross.ViewModels;

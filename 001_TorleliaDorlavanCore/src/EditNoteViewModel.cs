@@ -1,6 +1,5 @@
 using System;
 using MvvmCross.Commands;
-using Torlelia.Dorlavan.Core.Models;
 using MvvmCross;
 using Acr.UserDialogs;
 using Microsoft.AppCenter.Analytics;

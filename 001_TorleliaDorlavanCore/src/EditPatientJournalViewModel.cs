@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using MvvmCross.Commands;
-using Torlelia.Dorlavan.Core.Models;
 using MvvmCross;
 using Acr.UserDialogs;
 using Microsoft.AppCenter.Analytics;
 using MvvmCross.ViewModels;
-using MvvmCross.Exceptions;
 
 namespace Torlelia.Dorlavan.Core {
     /// <summary>

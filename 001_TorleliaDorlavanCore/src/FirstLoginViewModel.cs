@@ -3,7 +3,6 @@ using MvvmCross.Commands;
 using Acr.UserDialogs;
 using Torlelia.Dorlavan.Core.Helpers;
 using MvvmCross;
-using MvvmCross.Base;
 using Microsoft.Identity.Client;
 using Torlelia.Dorlavan.Core.Services.Interfaces;
 using Microsoft.AppCenter.Crashes;

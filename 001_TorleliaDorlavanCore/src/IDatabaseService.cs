@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LiteDB;
 
 using Torlelia.Dorlavan.Core.Helpers;
-using Torlelia.Dorlavan.Core.Helpers.Settings;
 using Torlelia.Dorlavan.Core.Services.Interfaces;
 
 namespace Torlelia.Dorlavan.Core

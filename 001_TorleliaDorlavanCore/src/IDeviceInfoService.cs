@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Torlelia.Dorlavan.Core.Helpers;
-using Torlelia.Dorlavan.Core.Helpers.Settings;
 using Torlelia.Dorlavan.Core.Services.Interfaces;
 
 namespace Torlelia.Dorlavan.Core

@@ -18,7 +18,7 @@ namespace Torlelia.Dorlavan.Core
     /// </summary>
     public static class MediaHelperExtension
     {
-        public static string GetTempFilePath(string filename)
+        public static string GetTempFilePath(this string filename)
         {
             return Path.Combine(FileSystem.CacheDirectory, filename);
         }
@@ -27,7 +27,7 @@ namespace Torlelia.Dorlavan.Core
         /// Copies the stream to a cache file named after the given file name, overwriting any file
         /// of that name; returns null on any failure.
         /// </summary>
-        public static string SaveToTempFile(BaseViewModel vm, Stream data, string filename)
+        public static string SaveToTempFile(this BaseViewModel vm, Stream data, string filename)
         {
             try
             {
@@ -339,7 +339,7 @@ namespace Torlelia.Dorlavan.Core
             {
                 // On iOS a denial is final for the system prompt, so only the settings offer is
                 // shown and the denied status is returned.
-                if (DeviceInfo.Platform == DevicePlatform.iOS)
+                if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS)
                 {
                     if (await UserDialogs.Instance.ConfirmAsync(
                         "Uw heeft de '" + permission.GetType().Name + "' rechten uit staan om deze actie uit te voeren, wilt u de rechten van deze applicatie aanpassen?", null, "Ja",

@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using MvvmCross;
 using MvvmCross.Plugin.File;
 using MvvmCross.Plugin.Messenger;
-using Sharpnado.TaskMonitor;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -21,7 +21,7 @@ namespace Torlelia.Dorlavan.Core
         {
             // The id that was requested is written onto the returned patient, so Data.Id always
             // matches the argument.
-            return TryAsync(() => RestService.GetPatientDetail(id), resultOk:
+            return TryAsync(() => RestService.GetPatientDetail(id), doSomethingOnSuccess:
                 p => p.Data.Id = id);
         }
 
@@ -40,7 +40,7 @@ namespace Torlelia.Dorlavan.Core
             // Each appointment gets a reference to the Patient instance passed in, so the list
             // shares the caller's object.
             return TryAsync(() => RestService.GetPatientAppointments(patient.Id, episodeId),
-                resultOk: lst =>
+                doSomethingOnSuccess: lst =>
                 {
                     foreach (var appointment in lst.Data)
                     {

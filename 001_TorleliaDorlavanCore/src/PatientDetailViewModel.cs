@@ -435,7 +435,7 @@ namespace Torlelia.Dorlavan.Core
 
                 }
 
-            }, ErrorMessage: "Het is niet gelukt om een foto te maken", ShowGeneralDorlavanError: true);
+            }, unsuccesfulMessage: "Het is niet gelukt om een foto te maken");
         }
 
         public IMvxCommand AddMediaCommand

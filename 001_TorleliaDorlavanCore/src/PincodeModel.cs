@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using MvvmCross.Base;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 

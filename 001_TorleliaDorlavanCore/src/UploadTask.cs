@@ -109,7 +109,7 @@ namespace Torlelia.Dorlavan.Core
             {
                 // Announcing is included so an item interrupted mid-announcement is announced
                 // again with a fresh media id.
-                if (MediaItem.Status == MediaUploadStatus.Created
+                if (MediaItem.Status == MediaUploadStatus.Idle
                     || MediaItem.Status == MediaUploadStatus.Announcing)
                 {
                     MediaItem.Status = MediaUploadStatus.Announcing;
@@ -174,7 +174,7 @@ namespace Torlelia.Dorlavan.Core
                                     currentChunk = statusResult.Data.ReceivedChunkIndexes.Count;
                                 }
 
-                                if (statusResult.Data.Status == ReceivedFileStatus.Initiated
+                                if (statusResult.Data.Status == ReceivedFileStatus.Announced
                                     || statusResult.Data.Status == ReceivedFileStatus.PartiallyReceived)
                                 {
                                     // align position of the stream to next chunk in case current chunk has not been fully uploaded before
