@@ -23,7 +23,7 @@ namespace Torlelia.Dorlavan.Droid
     /// appointment selects it, and tapping an empty cell either adds an appointment or drills from
     /// month into day.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame)]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.CalendarView")]
     public class CalendarView : BaseContentFragment<CalendarViewModel>
     {
@@ -70,7 +70,7 @@ namespace Torlelia.Dorlavan.Droid
                 _schedule.WeekViewSettings.WeekLabelSettings.TimeFormat = "HH:mm";
                 _schedule.WorkWeekViewSettings.WorkWeekLabelSettings.TimeFormat = "HH:mm";
                 _schedule.AppointmentStyle = new AppointmentStyle();
-                _schedule.AppointmentStyle.TextColor = Settings.CalendarItemTextColor == Settings.CalendarItemTextColorType.DarkText ? StyleHelper.TextDroidColorDark.ToArgb() : StyleHelper.TextDroidColorLight.ToArgb();
+                _schedule.AppointmentStyle.TextColor = Settings.CalendarItemTextColor == Settings.CalendarItemTextColorType.Dark ? StyleHelper.TextDroidColorDark.ToArgb() : StyleHelper.TextDroidColorLight.ToArgb();
                 _schedule.ScheduleView = ScheduleView.DayView;
                 _schedule.LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                 _schedule.AppointmentLoaded += _schedule_AppointmentLoaded;

@@ -42,7 +42,7 @@ namespace Torlelia.Dorlavan.Droid.Views
             }
         }
 
-        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Android.App.Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
             // Passes the browser result back to MSAL so the pending interactive token request can
