@@ -148,18 +148,20 @@ namespace Android.Content
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public string Type { get; set; }
+        public string Package { get; set; }
         public Type Component { get; set; }
         public ActivityFlags Flags { get; set; }
         public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
 
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
+        public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent PutExtra(string name, object value) { Extras[name] = value; return this; }
         public string GetStringExtra(string name) => Extras.TryGetValue(name, out var value) ? value as string : null;
 
-        public override string ToString() => Component?.Name ?? $"{Action} {Data}{(Type == null ? "" : " (" + Type + ")")}";
+        public override string ToString() => Component?.Name ?? $"{Action}{(Package == null ? "" : " " + Package)}{(Data == null ? "" : " " + Data)}{(Type == null ? "" : " (" + Type + ")")}";
     }
 }
 
