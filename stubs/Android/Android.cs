@@ -53,6 +53,24 @@ namespace Android.Content.PM
     public enum ConfigChanges { Orientation = 128, KeyboardHidden = 32, ScreenSize = 1024 }
 
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+
+    public class PackageInfo
+    {
+        public string PackageName { get; set; }
+        public string VersionName { get; set; }
+    }
+
+    /// <summary>Knows the installed app, as its manifest describes it.</summary>
+    public class PackageManager
+    {
+        public PackageInfo GetPackageInfo(string packageName, int flags)
+            => packageName == StandIn.Res.PackageName ? new PackageInfo { PackageName = packageName, VersionName = StandIn.Res.VersionName } : throw new NameNotFoundException(packageName);
+
+        public class NameNotFoundException : Exception
+        {
+            public NameNotFoundException(string name) : base(name) { }
+        }
+    }
 }
 
 namespace Android.Content.Res
@@ -105,6 +123,7 @@ namespace Android.Content
         public virtual Resources Resources => StandIn.Res.Resources;
         public virtual Context ApplicationContext => Android.App.Application.Context;
         public string PackageName => StandIn.Res.PackageName;
+        public PackageManager PackageManager => new PackageManager();
         public Java.IO.File CacheDir => new Java.IO.File(Xamarin.Essentials.FileSystem.CacheDirectory);
         public Java.IO.File FilesDir => new Java.IO.File(Xamarin.Essentials.FileSystem.AppDataDirectory);
 

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using MobileApi;
+using StandIn;
+using Torlelia.Dorlavan.Droid;
+
+namespace Torlelia.Dorlavan.Tests
+{
+    /// <summary>
+    /// The phone for a test: stubs/MobileApi in process on a free loopback port, and the Device on a
+    /// fresh data folder with ServerEndpoint pointing at it, started through MainApplication and the
+    /// launcher. Each action waits until the UI is idle; Dispose stops both.
+    /// </summary>
+    public sealed class PhoneHost : IDisposable
+    {
+        public PhoneHost(IDictionary<string, string> settings = null, bool start = true)
+        {
+            Api = MobileApiHost.Start();
+            DataFolder = Directory.CreateTempSubdirectory("phone").FullName;
+            var stored = new Dictionary<string, string>(settings ?? new Dictionary<string, string>()) { ["ServerEndpoint"] = Api.Address };
+            Device = new Device(DataFolder, stored);
+            if (start) Device.Start(typeof(MainApplication));
+        }
+
+        public MobileApiHost Api { get; }
+        public Device Device { get; }
+        public string DataFolder { get; }
+
+        /// <summary>The screen as text (see Device.Screen).</summary>
+        public string Screen => Device.Screen();
+
+        public PhoneHost Type(string id, string text) { Device.Type(id, text); return this; }
+        public PhoneHost Tap(string id) { Device.Tap(id); return this; }
+        public PhoneHost LongTap(string id) { Device.LongTap(id); return this; }
+        public PhoneHost Item(string id, int index) { Device.Item(id, index); return this; }
+        public PhoneHost Menu(string id) { Device.Menu(id); return this; }
+        public PhoneHost Back() { Device.Back(); return this; }
+        public PhoneHost Answer(string text) { Device.Answer(text); return this; }
+        public PhoneHost WaitIdle() { Device.WaitIdle(); return this; }
+
+        public void Dispose()
+        {
+            Device.Dispose();
+            Api.Dispose();
+        }
+    }
+}
