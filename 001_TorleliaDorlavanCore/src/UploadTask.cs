@@ -152,7 +152,7 @@ namespace Torlelia.Dorlavan.Core
                         var currentChunk = 0;
 
                         // Each pass asks the server which chunks it has and sends the next one;
-                        // the loop ends on any server status other than Initiated or
+                        // the loop ends on any server status other than Announced or
                         // PartiallyReceived, or on a failed status or upload call.
                         while (true)
                         {

@@ -43,7 +43,7 @@ namespace Torlelia.Dorlavan.Droid
             {
                 bmp = Android.Media.ThumbnailUtils.CreateVideoThumbnail(ViewModel.Media.Path, Android.Provider.ThumbnailKind.MiniKind);
             }
-            else if (ViewModel.Media.MediaType == MediaType.Image)
+            else if (ViewModel.Media.MediaType == MediaType.Photo)
             {
                 bmp = Android.Graphics.BitmapFactory.DecodeFile(ViewModel.Media.Path);
             }

@@ -58,7 +58,7 @@ namespace Torlelia.Dorlavan.Droid
                             dirType = Android.OS.Environment.DirectoryMovies;
                         }
 
-                        if (media.MediaType == MediaType.Image)
+                        if (media.MediaType == MediaType.Photo)
                         {
                             dirType = Android.OS.Environment.DirectoryPictures;
                         }
