@@ -239,6 +239,28 @@ namespace Android.Media
         public static Android.Graphics.Bitmap CreateVideoThumbnail(string filePath, Android.Provider.ThumbnailKind kind)
             => File.Exists(filePath) ? new Android.Graphics.Bitmap(96, 96, filePath) : null;
     }
+
+    public enum AudioSource { Mic = 1 }
+    public enum OutputFormat { Mpeg4 = 2 }
+    public enum AudioEncoder { Aac = 3 }
+
+    /// <summary>The microphone: from Start the person names a sound file (the recorded sound), which is written to the output file.</summary>
+    public class MediaRecorder
+    {
+        string outputFile;
+
+        public void SetAudioSource(AudioSource source) { }
+        public void SetOutputFormat(OutputFormat format) { }
+        public void SetAudioEncoder(AudioEncoder encoder) { }
+        public void SetOutputFile(string path) => outputFile = path;
+        public void Prepare() { }
+
+        public void Start() => StandIn.Phone.AskFile("Microphone, recording: name a sound file")
+            .ContinueWith(t => { if (t.Result != null) File.Copy(t.Result, outputFile, true); });
+
+        public void Stop() { }
+        public void Release() { }
+    }
 }
 
 namespace Android.App
