@@ -13,12 +13,13 @@
 //       menu, the open question ("? kind: text [1) option ...]"), new Phone.Shown items, "(loading)".
 //   void Type(string id, string text)        sets a field's text (a search view's query, the schedule's date)
 //   void Tap(string id) / LongTap(string id) taps a view by id name (or, without id, by kind, e.g. SfSchedule)
+//   void Enter(string id)                    presses the keyboard's action key (the layout's imeOptions, else Done) in a field
 //   void Item(string id, int index)          taps item index (from 0) of a list, tab bar or schedule
 //   void Menu(string id)                     picks an options menu item or a drawer menu item by id name
 //   void Back()                              the back key
 //   void Answer(string text)                 answers the open question (an option by text or number from 1)
 //   string Do(string command)                one example command: type ID TEXT | tap ID | longtap ID |
-//       item ID N | menu ID | back | answer TEXT; returns an error text or null
+//       enter ID | item ID N | menu ID | back | answer TEXT; returns an error text or null
 //   bool WaitIdle(int timeoutMs = 20000)     waits until the UI thread's queue is empty and no started
 //       work is pending (or it waits on a question) for a short quiet period; false on timeout
 //   void Run(Action action) / T Run<T>(Func<T> func)  runs on the UI thread and waits
@@ -416,6 +417,12 @@ namespace StandIn
 
         public void LongTap(string id) => Act(() => Find<View>(id).PerformLongClick());
 
+        public void Enter(string id) => Act(() =>
+        {
+            var field = Find<TextView>(id);
+            field.OnEditorAction(Enum.TryParse<Android.Views.InputMethods.ImeAction>(field.ImeOptions?.Replace("action", ""), true, out var action) ? action : Android.Views.InputMethods.ImeAction.Done);
+        });
+
         public void Item(string id, int index) => Act(() =>
         {
             switch (Find<View>(id))
@@ -479,11 +486,12 @@ namespace StandIn
                     case "type" when parts.Length >= 2: Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty); break;
                     case "tap" when parts.Length == 2: Tap(parts[1]); break;
                     case "longtap" when parts.Length == 2: LongTap(parts[1]); break;
+                    case "enter" when parts.Length == 2: Enter(parts[1]); break;
                     case "item" when parts.Length == 3: Item(parts[1], int.Parse(parts[2], CultureInfo.InvariantCulture)); break;
                     case "menu" when parts.Length == 2: Menu(parts[1]); break;
                     case "back": Back(); break;
                     case "answer": Answer(command.Trim().Length > 6 ? command.Trim().Substring(7) : string.Empty); break;
-                    default: return "commands: type ID TEXT | tap ID | longtap ID | item ID N | menu ID | back | answer TEXT | quit";
+                    default: return "commands: type ID TEXT | tap ID | longtap ID | enter ID | item ID N | menu ID | back | answer TEXT | quit";
                 }
                 return null;
             }

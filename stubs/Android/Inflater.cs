@@ -161,6 +161,7 @@ namespace StandIn
                 text.Text = Res.Text(Attr("text"));
                 text.Hint = Res.Text(Attr("hint"));
                 text.InputType = Attr("inputType");
+                text.ImeOptions = Attr("imeOptions");
             }
             if (view is CompoundButton compound && Attr("checked") is string isChecked) compound.Checked = bool.Parse(isChecked);
             if (view is LinearLayout linear) linear.Orientation = Attr("orientation") == "horizontal" ? Android.Widget.Orientation.Horizontal : Android.Widget.Orientation.Vertical;

@@ -299,6 +299,8 @@ namespace Android.Widget
 
         public string Hint { get; set; }
         public string InputType { get; set; }
+        /// <summary>The keyboard's action key as the layout names it (android:imeOptions, e.g. actionGo).</summary>
+        public string ImeOptions { get; set; }
         public Typeface Typeface { get; set; }
         public float TextSize { get; set; }
         public int TextColor { get; private set; }
