@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Threading;
 using MvvmCross;
 using MvvmCross.Navigation;
+using Plugin.Fingerprint;
+using Plugin.LatestVersion;
 using StandIn;
 using Torlelia.Dorlavan.Core;
 using Torlelia.Dorlavan.Core.Helpers;
@@ -23,7 +25,7 @@ namespace Torlelia.Dorlavan.Tests
                 Thread.Sleep(100);
                 screen = device.Screen();
             }
-            Assert.Contains(text, screen);
+            Assert.True(screen.Contains(text), text + " not in:\n" + screen);
             return screen;
         }
 
@@ -48,11 +50,19 @@ namespace Torlelia.Dorlavan.Tests
             return phone.Type("txtActivationCode", ActivationCode(phone)).Tap("btnActivate");
         }
 
-        /// <summary>The whole first sign-in with pincode 12345, without the fingerprint, to the main screen.</summary>
+        /// <summary>The whole first sign-in with pincode 12345 on a phone without a fingerprint sensor, to the main screen.</summary>
         static PhoneHost ToMain(PhoneHost phone)
         {
-            ToPincodeSetup(phone).Type("txtField", "12345").Type("txtField", "12345").Tap("btnDoNotUseFingerprint");
-            WaitFor(phone.Device, "== MainView: Agenda");
+            CrossFingerprint.Current.Available = false;
+            try
+            {
+                ToPincodeSetup(phone).Type("txtField", "12345").Type("txtField", "12345");
+                WaitFor(phone.Device, "== MainView: Agenda");
+            }
+            finally
+            {
+                CrossFingerprint.Current.Available = true;
+            }
             return phone;
         }
 
@@ -129,6 +139,170 @@ namespace Torlelia.Dorlavan.Tests
             Alert(phone, "U kunt de gebruikersvoowaarden pas accepteren zodra deze geladen is.");
             phone.Tap("btnAccept");
             Assert.StartsWith("== ActivationView", phone.Screen);
+        }
+
+        [Fact]
+        public void DeviceActivationWithTheCodeTheServerSent()
+        {
+            using var phone = new PhoneHost();
+            phone.Type("txtUsername", "jvdberg").Tap("btnNext").Type("txtPassword", "Welkom01").Tap("btnLogin").Tap("btnAccept");
+            Alert(phone.Tap("btnActivate"), "Voer de ontvangen activatiecode in.");
+            Alert(phone.Type("txtActivationCode", ActivationCode(phone) + "1").Tap("btnActivate"), "Activatie code niet (langer) geldig.");
+            Assert.True(Settings.DeviceNeedsActivation);
+            phone.Type("txtActivationCode", ActivationCode(phone)).Tap("btnActivate");
+            Assert.StartsWith("== PincodeSetupView", phone.Screen);
+            Assert.False(Settings.DeviceNeedsActivation);
+        }
+
+        [Fact]
+        public void PincodeSetupThenFingerprintSetup()
+        {
+            using var phone = new PhoneHost();
+            ToPincodeSetup(phone).Type("txtField", "12345");
+            Assert.StartsWith("== PincodeValidationView", phone.Screen);
+            Alert(phone.Type("txtField", "12346"), "Voer nogmaals dezelfde pincode in");
+            Assert.Contains("txtField EditText \"\"", phone.Screen);
+            phone.Type("txtField", "12345");
+            Assert.StartsWith("== FingerprintSetupView", phone.Screen);
+            phone.Tap("btnUseFingerprint").Answer("other finger");
+            Assert.StartsWith("== FingerprintSetupView", phone.Screen);
+            phone.Tap("btnUseFingerprint").Answer("touch");
+            WaitFor(phone.Device, "== MainView: Agenda");
+            Assert.Equal("12345", Settings.UserPincode);
+            Assert.True(Settings.UseFingerprintLogin);
+        }
+
+        [Fact]
+        public void SigningInAgainAfterARestart()
+        {
+            using var phone = new PhoneHost();
+            ToPincodeSetup(phone).Type("txtField", "12345").Type("txtField", "12345").Tap("btnUseFingerprint").Answer("touch");
+            CrossLatestVersion.Current.StoreVersion = "2.0";
+            try
+            {
+                var device = Restart(phone);
+                var screen = device.Screen();
+                Assert.Contains("imgAppUpdateNotification ImageView", screen);
+                Assert.Contains("? fingerprint: Inloggen met vingerafdruk", screen);
+                device.Answer("other finger");
+                Assert.Contains("txtDescription TextView \"Geef uw pincode op om in te loggen\"", device.Screen());
+                device.Type("txtField", "54321");
+                Alert(device, "Incorrecte pincode");
+                device.Type("txtField", "12345");
+                WaitFor(device, "== MainView: Agenda");
+
+                device = Restart(phone);
+                device.Answer("touch");
+                WaitFor(device, "== MainView: Agenda");
+
+                // The server check: an unreachable server keeps the person on the pincode login.
+                device.Menu("logoff");
+                WaitFor(device, "== LoginView");
+                device.Answer("cancel");
+                phone.Api.StopAsync().Wait();
+                device.Type("txtField", "12345");
+                Alert(device, "De Dorlavan server lijkt onbereikbaar.");
+                Assert.StartsWith("== LoginView", device.Screen());
+                device.Dispose();
+            }
+            finally
+            {
+                CrossLatestVersion.Current.StoreVersion = null;
+            }
+        }
+
+        [Fact]
+        public void PreLoginSettingsOfferTheUpdateAndUnlinkTheDevice()
+        {
+            using var phone = new PhoneHost();
+            ToMain(phone);
+            CrossLatestVersion.Current.StoreVersion = "2.0";
+            Device device;
+            try
+            {
+                device = Restart(phone);
+                device.Tap("btnSettings");
+                var screen = device.Screen();
+                Assert.Contains("lblVersion TextView \"Version: 1.0\"", screen);
+                Assert.Contains("btnUpdateApp Button", screen);
+                device.Tap("btnUpdateApp");
+                Assert.Contains("shown: opened: app store page of the app", device.Screen());
+            }
+            finally
+            {
+                CrossLatestVersion.Current.StoreVersion = null;
+            }
+            device.Tap("btnLogOff");
+            device.Answer("Nee");
+            Assert.StartsWith("== LoginSettingsView", device.Screen());
+            device.Tap("btnLogOff");
+            device.Answer("Ja");
+            Assert.StartsWith("== FirstLoginView", device.Screen());
+            Assert.False(Settings.UserStored);
+            Assert.Equal(string.Empty, Settings.UserPincode);
+
+            // The server forgot the device, so signing in again needs a new activation.
+            device.Type("txtUsername", "jvdberg");
+            device.Tap("btnNext");
+            device.Type("txtPassword", "Welkom01");
+            device.Tap("btnLogin");
+            Assert.StartsWith("== TermsOfUseView", device.Screen());
+            device.Dispose();
+        }
+
+        [Fact]
+        public void StayingSignedInUntilLoggedOffOrIdle()
+        {
+            using var phone = new PhoneHost();
+            ToMain(phone);
+            Mvx.IoCProvider.Resolve<IDatabaseService>().UpserMediaItem(new MediaItemStorage { Status = MediaUploadStatus.Idle, Patient = new Patient { Id = "2001" } });
+            phone.Menu("logoff");
+            WaitFor(phone.Device, "? confirm: Er is nog 1 item dat geüpload moet worden. Wilt u toch uitloggen?");
+            phone.Answer("Nee");
+            Assert.StartsWith("== MainView", phone.Screen);
+            phone.Menu("logoff");
+            WaitFor(phone.Device, "? confirm:");
+            phone.Answer("Ja");
+            WaitFor(phone.Device, "== LoginView");
+
+            phone.Type("txtField", "12345");
+            WaitFor(phone.Device, "== MainView: Agenda");
+            Assert.Equal("12345", Settings.UserPincode);
+            Settings.ActivityTimeStamp = DateTime.Now.AddMinutes(-Settings.AutoLogOffTimespan - 1).ToString("O");
+            phone.Menu("tasks");
+            WaitFor(phone.Device, "== LoginView");
+        }
+
+        [Fact]
+        public void AnExpiredTokenIsRefreshedOnceARefusedRefreshOrA403LogsOutCleanly()
+        {
+            using (var phone = ToMain(new PhoneHost()))
+            {
+                var data = Mvx.IoCProvider.Resolve<IGeneralDataService>();
+                var grants = phone.Api.RefreshGrants;
+                Settings.AccessToken = "expired";
+                Assert.True(data.GetSubCompanies().Result.Success);
+                Assert.Equal(grants + 1, phone.Api.RefreshGrants);
+                Assert.True(data.GetSubCompanies().Result.Success);
+                Assert.Equal(grants + 1, phone.Api.RefreshGrants);
+
+                Settings.AccessToken = "expired";
+                Settings.RefreshToken = "unknown";
+                Assert.False(data.GetSubCompanies().Result.Success);
+                WaitFor(phone.Device, "== FirstLoginView");
+                Assert.False(Settings.UserStored);
+                Assert.Equal(string.Empty, Settings.UserPincode);
+                Assert.Equal(string.Empty, Settings.RefreshToken);
+            }
+
+            using (var phone = ToMain(new PhoneHost()))
+            {
+                phone.Api.SetBlocked("jvdberg", true);
+                Assert.False(Mvx.IoCProvider.Resolve<IGeneralDataService>().GetSubCompanies().Result.Success);
+                WaitFor(phone.Device, "== FirstLoginView");
+                Assert.False(Settings.UserStored);
+                Assert.Equal(string.Empty, Settings.UserPincode);
+            }
         }
     }
 }

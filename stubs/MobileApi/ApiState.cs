@@ -39,6 +39,9 @@ namespace MobileApi
 
         public readonly object Sync = new object();
 
+        /// <summary>How many refresh-token grants were asked for.</summary>
+        public int RefreshGrants;
+
         readonly SeedData _data;
         readonly DateTime _today = DateTime.Today;
         readonly Dictionary<string, Device> _devices = new Dictionary<string, Device>();
@@ -164,6 +167,7 @@ namespace MobileApi
                     }
                     break;
                 case "refresh_token":
+                    RefreshGrants++;
                     if (!_sessions.TryGetValue(form("refresh_token") ?? "", out var session))
                     {
                         return (200, Result.Fail("Sessie verlopen, log opnieuw in.", ErrorCodes.RefreshTokenExpiredOrNotFound));

@@ -94,6 +94,20 @@ namespace MobileApi
         }
 
         /// <summary>
+        /// How many times a refresh token was offered to POST /api/token.
+        /// </summary>
+        public int RefreshGrants
+        {
+            get
+            {
+                lock (_state.Sync)
+                {
+                    return _state.RefreshGrants;
+                }
+            }
+        }
+
+        /// <summary>
         /// Blocks or unblocks a user: a blocked user's calls and sign-ins get 403.
         /// </summary>
         public bool SetBlocked(string username, bool blocked)
