@@ -159,7 +159,7 @@ namespace StandIn
                 Thread.Sleep(20);
                 var quiet = (Stopwatch.GetTimestamp() - Interlocked.Read(ref lastChange)) * 1000 / Stopwatch.Frequency;
                 var settled = (context.Pending == 0 && !Phone.Loading) || Phone.Pending != null;
-                if (queue.Count == 0 && busy == 0 && ((settled && quiet >= 150) || quiet >= 3000)) return true;
+                if (queue.Count == 0 && busy == 0 && ((settled && quiet >= 300) || quiet >= 3000)) return true;
             }
             return false;
         }
@@ -366,9 +366,9 @@ namespace StandIn
                     return $"{name} SearchView \"{search.Query}\"";
                 case ImageView image when view.Id != 0:
                     var picture = image.ImageBitmap != null ? "bitmap " + image.ImageBitmap.Source : image.ImageResource != 0 ? "@drawable/" + Res.NameOf(image.ImageResource) : "empty";
-                    return $"{name} {view.Kind ?? "ImageView"} {picture}{(view.HasClickHandlers ? " (tappable)" : "")}{disabled}";
+                    return $"{name} {view.Kind ?? "ImageView"} {picture}{view.Tappable}{disabled}";
                 default:
-                    return view.Id != 0 && Res.NameOf(view.Id) != null && (view.HasClickHandlers || !(view is ViewGroup)) ? $"{name} {view.Kind ?? view.GetType().Name}{(view.HasClickHandlers ? " (tappable)" : "")}{disabled}" : null;
+                    return view.Id != 0 && Res.NameOf(view.Id) != null && (view.Tappable.Length > 0 || !(view is ViewGroup)) ? $"{name} {view.Kind ?? view.GetType().Name}{view.Tappable}{disabled}" : null;
             }
         }
 

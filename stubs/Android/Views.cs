@@ -55,6 +55,9 @@ namespace Android.Views
 
         public bool HasClickHandlers => Click != null || clickListener != null;
 
+        /// <summary>" (tappable)", " (long-tappable)" or both, as the screen text shows it.</summary>
+        public string Tappable => (HasClickHandlers ? " (tappable)" : "") + (LongClick != null ? " (long-tappable)" : "");
+
         public virtual bool PerformClick()
         {
             if (!Enabled) return false;
@@ -443,9 +446,9 @@ namespace Android.Widget
 
         public virtual IList Items => Children.ToList();
 
-        public void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
+        public virtual void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
 
-        public void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
+        public virtual void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
 
         public class ItemClickEventArgs : EventArgs
         {
