@@ -37,6 +37,9 @@ namespace Torlelia.Dorlavan.Droid {
 			public const int txtField = 0x7f0a0012;
 			public const int txtUsername = 0x7f0a0013;
 			public const int wvTos = 0x7f0a0014;
+			public const int btnRecord = 0x7f0a0a01;
+			public const int btnStop = 0x7f0a0a02;
+			public const int txtState = 0x7f0a0a03;
 		}
 		
 		public partial class Layout
@@ -71,6 +74,8 @@ namespace Torlelia.Dorlavan.Droid {
 			public const int SelectPatientView = 0x7f0c001c;
 			public const int SettingsView = 0x7f0c001d;
 			public const int TermsOfUseView = 0x7f0c001e;
+			public const int AddScannedMediaView = 0x7f0c0a01;
+			public const int RecordAudioView = 0x7f0c0a02;
 		}
 		
 		public partial class Menu

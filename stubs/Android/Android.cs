@@ -53,6 +53,24 @@ namespace Android.Content.PM
     public enum ConfigChanges { Orientation = 128, KeyboardHidden = 32, ScreenSize = 1024 }
 
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+
+    public class PackageInfo
+    {
+        public string PackageName { get; set; }
+        public string VersionName { get; set; }
+    }
+
+    /// <summary>Knows the installed app, as its manifest describes it.</summary>
+    public class PackageManager
+    {
+        public PackageInfo GetPackageInfo(string packageName, int flags)
+            => packageName == StandIn.Res.PackageName ? new PackageInfo { PackageName = packageName, VersionName = StandIn.Res.VersionName } : throw new NameNotFoundException(packageName);
+
+        public class NameNotFoundException : Exception
+        {
+            public NameNotFoundException(string name) : base(name) { }
+        }
+    }
 }
 
 namespace Android.Content.Res
@@ -105,6 +123,7 @@ namespace Android.Content
         public virtual Resources Resources => StandIn.Res.Resources;
         public virtual Context ApplicationContext => Android.App.Application.Context;
         public string PackageName => StandIn.Res.PackageName;
+        public PackageManager PackageManager => new PackageManager();
         public Java.IO.File CacheDir => new Java.IO.File(Xamarin.Essentials.FileSystem.CacheDirectory);
         public Java.IO.File FilesDir => new Java.IO.File(Xamarin.Essentials.FileSystem.AppDataDirectory);
 
@@ -219,6 +238,28 @@ namespace Android.Media
         /// <summary>A video's preview frame; nothing is decoded, the bitmap only names its source.</summary>
         public static Android.Graphics.Bitmap CreateVideoThumbnail(string filePath, Android.Provider.ThumbnailKind kind)
             => File.Exists(filePath) ? new Android.Graphics.Bitmap(96, 96, filePath) : null;
+    }
+
+    public enum AudioSource { Mic = 1 }
+    public enum OutputFormat { Mpeg4 = 2 }
+    public enum AudioEncoder { Aac = 3 }
+
+    /// <summary>The microphone: from Start the person names a sound file (the recorded sound), which is written to the output file.</summary>
+    public class MediaRecorder
+    {
+        string outputFile;
+
+        public void SetAudioSource(AudioSource source) { }
+        public void SetOutputFormat(OutputFormat format) { }
+        public void SetAudioEncoder(AudioEncoder encoder) { }
+        public void SetOutputFile(string path) => outputFile = path;
+        public void Prepare() { }
+
+        public void Start() => StandIn.Phone.AskFile("Microphone, recording: name a sound file")
+            .ContinueWith(t => { if (t.Result != null) File.Copy(t.Result, outputFile, true); });
+
+        public void Stop() { }
+        public void Release() { }
     }
 }
 
