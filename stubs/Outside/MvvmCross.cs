@@ -482,7 +482,7 @@ namespace MvvmCross.Navigation
 
         static async Task<TResult> ShowForResult<TResult>(IMvxViewModelResult<TResult> viewModel, IMvxBundle presentationBundle)
         {
-            var closed = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var closed = new TaskCompletionSource<object>();
             viewModel.CloseCompletionSource = closed;
             await Show(viewModel, presentationBundle);
             try
