@@ -177,7 +177,7 @@ namespace StandIn
             }
             if ((string)element.Attribute(LocalNs + "MvxBind") is string bind && dataContext != null)
             {
-                foreach (var description in bind.Split(';').Select(d => d.Trim()).Where(d => d.Length > 0))
+                foreach (var description in Binding.Split(bind, ';').Select(d => d.Trim()).Where(d => d.Length > 0))
                 {
                     new Binding(view, description, dataContext).Start();
                 }
@@ -245,7 +245,7 @@ namespace StandIn
         {
             this.view = view;
             this.root = root;
-            var parts = description.Split(',').Select(p => p.Trim()).ToList();
+            var parts = Split(description, ',').Select(p => p.Trim()).ToList();
             var head = parts[0].Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             target = head[0];
             var source = head.Length > 1 ? head[1].Trim() : ".";
@@ -260,6 +260,20 @@ namespace StandIn
                     case "CommandParameter": commandParameter = optionValue; break;
                 }
             }
+        }
+
+        /// <summary>Splits at the separator outside single or double quotes.</summary>
+        public static IEnumerable<string> Split(string text, char separator)
+        {
+            var start = 0;
+            char quote = '\0';
+            for (var i = 0; i < text.Length; i++)
+            {
+                if (quote != '\0') { if (text[i] == quote) quote = '\0'; }
+                else if (text[i] == '\'' || text[i] == '"') quote = text[i];
+                else if (text[i] == separator) { yield return text.Substring(start, i - start); start = i + 1; }
+            }
+            yield return text.Substring(start);
         }
 
         static IMvxValueConverter Converter(string name) => converters.GetOrAdd(name, n =>
