@@ -181,9 +181,8 @@ namespace Torlelia.Dorlavan.Tests
             try
             {
                 var device = Restart(phone);
-                var screen = device.Screen();
+                var screen = WaitFor(device, "? fingerprint: Inloggen met vingerafdruk");
                 Assert.Contains("imgAppUpdateNotification ImageView", screen);
-                Assert.Contains("? fingerprint: Inloggen met vingerafdruk", screen);
                 device.Answer("other finger");
                 Assert.Contains("txtDescription TextView \"Geef uw pincode op om in te loggen\"", device.Screen());
                 device.Type("txtField", "54321");
@@ -192,12 +191,13 @@ namespace Torlelia.Dorlavan.Tests
                 WaitFor(device, "== MainView: Agenda");
 
                 device = Restart(phone);
+                WaitFor(device, "? fingerprint:");
                 device.Answer("touch");
                 WaitFor(device, "== MainView: Agenda");
 
                 // The server check: an unreachable server keeps the person on the pincode login.
                 device.Menu("logoff");
-                WaitFor(device, "== LoginView");
+                WaitFor(device, "? fingerprint:");
                 device.Answer("cancel");
                 phone.Api.StopAsync().Wait();
                 device.Type("txtField", "12345");
