@@ -195,10 +195,15 @@ namespace Torlelia.Dorlavan.Tests
                 device.Answer("touch");
                 WaitFor(device, "== MainView: Agenda");
 
-                // The server check: an unreachable server keeps the person on the pincode login.
+                // Log out after a visit to another screen of the menu asks for the finger once.
+                device.Menu("tasks");
+                WaitFor(device, "== MainView: Taken");
                 device.Menu("logoff");
                 WaitFor(device, "? fingerprint:");
                 device.Answer("cancel");
+                Assert.DoesNotContain("? fingerprint:", device.Screen());
+
+                // The server check: an unreachable server keeps the person on the pincode login.
                 phone.Api.StopAsync().Wait();
                 device.Type("txtField", "12345");
                 Alert(device, "De Dorlavan server lijkt onbereikbaar.");

@@ -171,7 +171,14 @@ namespace MvvmCross.ViewModels
         public virtual void ViewAppeared() { }
         public virtual void ViewDisappearing() { }
         public virtual void ViewDisappeared() { }
-        public virtual void ViewDestroy(bool viewFinishing = true) { }
+        /// <summary>
+        /// The view is gone for good, so nothing holds this view model any more: the messenger keeps
+        /// its subscribers weakly, and this one's subscriptions end as when it is collected.
+        /// </summary>
+        public virtual void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing && Mvx.IoCProvider.CanResolve<Plugin.Messenger.IMvxMessenger>()) (Mvx.IoCProvider.Resolve<Plugin.Messenger.IMvxMessenger>() as Plugin.Messenger.MvxMessengerHub)?.Forget(this);
+        }
         public virtual void Prepare() { }
         public virtual Task Initialize() => Task.CompletedTask;
     }
@@ -526,20 +533,26 @@ namespace MvvmCross.Plugin.Messenger
     /// <summary>Delivers each published message to the subscribers of its type.</summary>
     public class MvxMessengerHub : IMvxMessenger
     {
-        readonly List<(MvxSubscriptionToken Token, Type Type, Action<object> Deliver)> subscriptions = new List<(MvxSubscriptionToken, Type, Action<object>)>();
+        readonly List<(MvxSubscriptionToken Token, Type Type, Action<object> Deliver, object Subscriber)> subscriptions = new List<(MvxSubscriptionToken, Type, Action<object>, object)>();
 
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction) where TMessage : MvxMessage
-            => Add(typeof(TMessage), message => deliveryAction((TMessage)message));
+            => Add(typeof(TMessage), message => deliveryAction((TMessage)message), deliveryAction.Target);
 
         public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction) where TMessage : MvxMessage
-            => Add(typeof(TMessage), message => StandIn.Phone.MainThread(() => deliveryAction((TMessage)message)));
+            => Add(typeof(TMessage), message => StandIn.Phone.MainThread(() => deliveryAction((TMessage)message)), deliveryAction.Target);
 
-        MvxSubscriptionToken Add(Type type, Action<object> deliver)
+        MvxSubscriptionToken Add(Type type, Action<object> deliver, object subscriber)
         {
             MvxSubscriptionToken token = null;
             token = new MvxSubscriptionToken(() => Remove(token));
-            lock (subscriptions) subscriptions.Add((token, type, deliver));
+            lock (subscriptions) subscriptions.Add((token, type, deliver, subscriber));
             return token;
+        }
+
+        /// <summary>Ends the subscriptions whose handler belongs to an object that is gone.</summary>
+        internal void Forget(object subscriber)
+        {
+            lock (subscriptions) subscriptions.RemoveAll(s => s.Subscriber == subscriber);
         }
 
         void Remove(MvxSubscriptionToken token)
