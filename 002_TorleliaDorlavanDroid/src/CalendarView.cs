@@ -23,7 +23,7 @@ namespace Torlelia.Dorlavan.Droid
     /// appointment selects it, and tapping an empty cell either adds an appointment or drills from
     /// month into day.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame)]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.CalendarView")]
     public class CalendarView : BaseContentFragment<CalendarViewModel>
     {

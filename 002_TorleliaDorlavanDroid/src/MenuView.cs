@@ -12,9 +12,9 @@ using Torlelia.Dorlavan.Droid.Views;
 namespace Torlelia.Dorlavan.Droid
 {
     /// <summary>
-    /// Side menu placed in the main view's container. The dashboard item starts checked.
+    /// Side menu placed in the main view's drawer. The calendar item starts checked.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container) ]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.navigation_frame) ]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.MenuFragment")]
     public class MenuView : BaseContentFragment<MenuViewModel>, NavigationView.IOnNavigationItemSelectedListener
     {
@@ -30,7 +30,7 @@ namespace Torlelia.Dorlavan.Droid
             
             navigationView = view.FindViewById<NavigationView>(Resource.Id.navigationView);
             navigationView.SetNavigationItemSelectedListener(this);
-            navigationView.Menu.FindItem(Resource.Id.nav_dashboard).SetChecked(true);
+            navigationView.Menu.FindItem(Resource.Id.calendar).SetChecked(true);
 
             return view;
         }

@@ -11,7 +11,7 @@ namespace Torlelia.Dorlavan.Droid
     /// <summary>
     /// Client list fragment with a search box and a filter action in the options menu.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame)]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.PatientListView")]
     public class PatientListView : BaseContentFragment<PatientListViewModel>, SearchView.IOnQueryTextListener, IMenuItemOnMenuItemClickListener
     {

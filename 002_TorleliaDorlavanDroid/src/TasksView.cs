@@ -13,7 +13,7 @@ namespace Torlelia.Dorlavan.Droid
     /// <summary>
     /// Task list fragment that refreshes as soon as its view is created.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame)]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.TasksView")]
     public class TasksView : BaseContentFragment<TasksViewModel>
     {
