@@ -12,9 +12,9 @@ using Torlelia.Dorlavan.Droid.Views;
 namespace Torlelia.Dorlavan.Droid
 {
     /// <summary>
-    /// Side menu placed in the main view's drawer. The calendar item starts checked.
+    /// Side menu placed in the main view's container. The calendar item starts checked.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.navigation_frame) ]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container) ]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.MenuFragment")]
     public class MenuView : BaseContentFragment<MenuViewModel>, NavigationView.IOnNavigationItemSelectedListener
     {
