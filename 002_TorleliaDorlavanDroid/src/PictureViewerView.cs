@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using Android.Widget;
 
 using Torlelia.Dorlavan.Core;
 
@@ -9,8 +8,10 @@ namespace Torlelia.Dorlavan.Droid
     [Activity(Theme = "@style/AppTheme.View")]
     public class PictureViewerView : BaseActivity<PictureViewerViewModel>
     {
-        private Android.Graphics.Bitmap bmp;
-
+        /// <summary>
+        /// Shows the picture the view model read at Initialize over the whole screen; the image is
+        /// bound in the layout.
+        /// </summary>
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
@@ -18,22 +19,6 @@ namespace Torlelia.Dorlavan.Droid
             SetContentView(Resource.Layout.PictureViewerView);
 
             InitToolbar();
-            InitView();
-        }
-
-        /// <summary>
-        /// Shows the image data the view model read at Initialize over the whole screen; without
-        /// data the image view stays empty.
-        /// </summary>
-        public void InitView()
-        {
-            var data = ViewModel.ImageData;
-            if (data != null)
-            {
-                bmp = Android.Graphics.BitmapFactory.DecodeByteArray(data, 0, data.Length);
-            }
-
-            FindViewById<ImageView>(Resource.Id.image)?.SetImageBitmap(bmp);
         }
     }
 }

@@ -63,6 +63,9 @@ namespace Android.Graphics
     {
         /// <summary>Reads an image file; the pixels are not decoded, the size is a placeholder's.</summary>
         public static Bitmap DecodeFile(string pathName) => File.Exists(pathName) ? new Bitmap(100, 100, pathName) : null;
+
+        /// <summary>Reads an image from bytes; the pixels are not decoded, the source tells the byte count.</summary>
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => length > 0 ? new Bitmap(100, 100, length + " bytes") : null;
     }
 
     public class Typeface
