@@ -107,9 +107,9 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             }
         }
 
-        public new void PerformItemClick(int position) => Run(ItemClick, position);
+        public override void PerformItemClick(int position) => Run(ItemClick, position);
 
-        public new void PerformItemLongClick(int position) => Run(ItemLongClick, position);
+        public override void PerformItemLongClick(int position) => Run(ItemLongClick, position);
 
         void Run(System.Windows.Input.ICommand command, int position)
         {

@@ -443,9 +443,9 @@ namespace Android.Widget
 
         public virtual IList Items => Children.ToList();
 
-        public void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
+        public virtual void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
 
-        public void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
+        public virtual void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
 
         public class ItemClickEventArgs : EventArgs
         {
