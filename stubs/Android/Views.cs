@@ -55,6 +55,9 @@ namespace Android.Views
 
         public bool HasClickHandlers => Click != null || clickListener != null;
 
+        /// <summary>" (tappable)", " (long-tappable)" or both, as the screen text shows it.</summary>
+        public string Tappable => (HasClickHandlers ? " (tappable)" : "") + (LongClick != null ? " (long-tappable)" : "");
+
         public virtual bool PerformClick()
         {
             if (!Enabled) return false;
