@@ -5,6 +5,7 @@ using System.Threading;
 using Com.Syncfusion.Schedule;
 using Com.Syncfusion.Schedule.Enums;
 using MvvmCross;
+using MvvmCross.Navigation;
 using StandIn;
 using Torlelia.Dorlavan.Core;
 using Torlelia.Dorlavan.Core.Helpers;
@@ -15,12 +16,14 @@ namespace Torlelia.Dorlavan.Tests
 {
     public class SettingsInfoTests
     {
-        /// <summary>Signs in with the demo account and a new pincode, and opens a screen from the drawer menu.</summary>
+        /// <summary>Signs jvdberg in on an activated phone, shows the main screen and opens a screen from the drawer menu.</summary>
         static PhoneHost OnScreen(string menu, string title, IDictionary<string, string> settings = null)
         {
-            var phone = new PhoneHost(settings).Tap("btnDemo");
-            WaitFor(phone, "PincodeSetupView");
-            phone.Type("txtField", "12345").Type("txtField", "12345").Tap("btnDoNotUseFingerprint");
+            var phone = new PhoneHost(settings);
+            var auth = Mvx.IoCProvider.Resolve<IAuthDataService>();
+            Assert.True(auth.AuthenticateUser("jvdberg", "Welkom01").Result.Success);
+            Assert.True(auth.ActivateUser(phone.Api.ActivationCode(Settings.DeviceId).Value).Result.Success);
+            phone.Device.Run(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<MainViewModel>());
             WaitFor(phone, "MainView: Agenda");
             Open(phone, menu, title);
             return phone;
@@ -32,7 +35,7 @@ namespace Torlelia.Dorlavan.Tests
             WaitFor(phone, "MainView: " + title);
         }
 
-        /// <summary>Sign-in calls and the drawer's closing run on after the screen first goes idle.</summary>
+        /// <summary>The calendar's loading and the drawer's closing run on after the screen first goes idle.</summary>
         static void WaitFor(PhoneHost phone, string screen)
         {
             var device = phone.Device;
@@ -80,7 +83,8 @@ namespace Torlelia.Dorlavan.Tests
             Assert.StartsWith("== MainView: Instellingen", phone.Screen);
             phone.Tap("full_logout").Answer("Ja");
             Assert.StartsWith("== FirstLoginView", phone.Screen);
-            Assert.Equal(string.Empty, Settings.UserPincode);
+            Assert.False(Settings.UserStored);
+            Assert.Equal(string.Empty, Settings.RefreshToken);
         }
 
         [Fact]
