@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Views;
@@ -18,29 +19,33 @@ namespace Torlelia.Dorlavan.Tests
         readonly PhoneHost phone = new PhoneHost();
         PatientDetailViewModel detail;
 
-        /// <summary>Signs jvdberg in on an activated phone, shows the main screen and then Anna de Vries' detail screen.</summary>
+        /// <summary>Signs jvdberg in on an activated phone, opens the patient list from the menu and taps Anna de Vries.</summary>
         PatientJobsTests SignedInAtPatient()
         {
             var auth = Mvx.Resolve<IAuthDataService>();
             Assert.True(auth.AuthenticateUser("jvdberg", "Welkom01").Result.Success);
             Assert.True(auth.ActivateUser(phone.Api.ActivationCode(Settings.DeviceId).Value).Result.Success);
-            var patient = Server.GetPatientDetail("2001").Result.Data;
             phone.Device.Run(() => Mvx.Resolve<IMvxNavigationService>().Navigate<MainViewModel>());
-            phone.WaitIdle();
-            phone.Device.Run(() => Mvx.Resolve<IMvxNavigationService>().Navigate<PatientDetailViewModel, Patient>(patient));
-            phone.WaitIdle();
+            MainMenu("patientlist", "Patiënten");
+            Assert.Contains("[1] txtName TextView \"Vries, de, Anna\"", phone.Screen);
+            phone.Item("list", 1);
             detail = (PatientDetailViewModel)((MvxActivity)phone.Device.TopActivity).ViewModel;
             return this;
         }
 
-        static IPatientDataService Server => Mvx.Resolve<IPatientDataService>();
+        /// <summary>Picks a drawer menu item; the screen changes after the drawer's closing delay.</summary>
+        void MainMenu(string id, string title)
+        {
+            phone.WaitIdle().Menu(id);
+            for (var i = 0; i < 100 && !phone.Screen.StartsWith("== MainView: " + title); i++) Thread.Sleep(100);
+            Assert.StartsWith("== MainView: " + title, phone.Screen);
+        }
+
+        /// <summary>What the server holds now, read through the app's data service.</summary>
+        static T Stored<T>(Func<IPatientDataService, System.Threading.Tasks.Task<Result<T>>> call) => call(Mvx.Resolve<IPatientDataService>()).Result.Data;
 
         /// <summary>Taps the detail screen's row with this header.</summary>
-        void Row(string header)
-        {
-            phone.Device.Run(() => detail.SelectedItemCommand.Execute(detail.List.First(i => i.HeaderText == header)));
-            phone.WaitIdle();
-        }
+        void Row(string header) => phone.Item("list", detail.List.FindIndex(i => i.HeaderText == header));
 
         string RowText(string header) => detail.List.First(i => i.HeaderText == header).Text;
 
@@ -59,7 +64,7 @@ namespace Torlelia.Dorlavan.Tests
             phone.Type("txtRemarks", "Alleen middagen").Tap("btnSave");
             Assert.StartsWith("== PatientDetailView", phone.Screen);
             Assert.Equal("Alleen middagen", RowText("Notities"));
-            Assert.Equal("Alleen middagen", Server.GetPatientDetail("2001").Result.Data.Remarks);
+            Assert.Equal("Alleen middagen", Stored(s => s.GetPatientDetail("2001")).Remarks);
         }
 
         [Fact]
@@ -91,7 +96,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("? confirm: Wilt u dit doel afronden? [1) Ja] [2) Nee]", phone.Screen);
             phone.Answer("Ja");
             Assert.Contains("[0] txtHeader TextView \"Hoofddoel (Behaald)\" | txtText TextView \"Traplopen zonder pijn\" | txtAction TextView \"\"", phone.Screen);
-            Assert.True(Server.GetPatientGoals("2001", "3001").Result.Data.Single(g => g.Id == "6001").Done);
+            Assert.True(Stored(s => s.GetPatientGoals("2001", "3001")).Single(g => g.Id == "6001").Done);
 
             phone.Back();
             Assert.Equal("- Traplopen zonder pijn(Behaald)", RowText("Hoofddoelen"));
@@ -113,7 +118,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("? confirm: Wilt u de gemaakte wijzigingen opslaan?", phone.Screen);
             phone.Answer("Ja");
             Assert.StartsWith("== PatientJournalsView", phone.Screen);
-            var journals = Server.GetPatientJournals("2001", "3001").Result.Data;
+            var journals = Stored(s => s.GetPatientJournals("2001", "3001"));
             Assert.Equal(("Behandeling knie", "Fietsen"), journals.Where(j => j.Id == "5001").Select(j => (j.Description, j.Value4)).Single());
             Assert.Equal("Controle", journals.Single(j => j.Id == "5003").Value4);
         }
@@ -139,10 +144,10 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("? confirm: Wilt u deze taak afronden? [1) Ja] [2) Nee]", phone.Screen);
             phone.Answer("Ja");
             Assert.Contains("list MvxListView 0 items", phone.Screen);
-            Assert.Empty(Server.GetPatientTasks("2001").Result.Data);
+            Assert.Empty(Stored(s => s.GetPatientTasks("2001")));
 
-            phone.Back().Back().Menu("tasks");
-            Assert.StartsWith("== MainView: Taken & Signaleringen", phone.Screen);
+            phone.Back().Back();
+            MainMenu("tasks", "Taken & Signaleringen");
             Assert.Contains("list MvxListView 2 items", phone.Screen);
             Assert.DoesNotContain("txtEmpty", phone.Screen);
             phone.Item("list", 0).Answer("Nee");
@@ -190,7 +195,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("? confirm: Wilt u de gemaakte wijzigingen opslaan?", phone.Screen);
             phone.Answer("Nee");
             Assert.StartsWith("== PatientJournalsView", phone.Screen);
-            Assert.Equal("Behandeling", Server.GetPatientJournals("2001", "3001").Result.Data.Single(j => j.Id == "5002").Description);
+            Assert.Equal("Behandeling", Stored(s => s.GetPatientJournals("2001", "3001")).Single(j => j.Id == "5002").Description);
         }
     }
 }
