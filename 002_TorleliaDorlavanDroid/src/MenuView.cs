@@ -12,7 +12,7 @@ using Torlelia.Dorlavan.Droid.Views;
 namespace Torlelia.Dorlavan.Droid
 {
     /// <summary>
-    /// Side menu placed in the main view's container. The dashboard item starts checked.
+    /// Side menu placed in the main view's container. The calendar item starts checked.
     /// </summary>
     [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.container) ]
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.MenuFragment")]
@@ -30,7 +30,7 @@ namespace Torlelia.Dorlavan.Droid
             
             navigationView = view.FindViewById<NavigationView>(Resource.Id.navigationView);
             navigationView.SetNavigationItemSelectedListener(this);
-            navigationView.Menu.FindItem(Resource.Id.nav_dashboard).SetChecked(true);
+            navigationView.Menu.FindItem(Resource.Id.calendar).SetChecked(true);
 
             return view;
         }
