@@ -14,6 +14,8 @@ namespace Torlelia.Dorlavan.Core {
         private readonly IAzureAdB2cLoginService b2cLoginService;
         private readonly IAuthDataService authDataService;
 
+        protected override bool UseDefaultLogOutMessageHandler => false;
+
         public FirstLoginViewModel(IGeneralDataService generalDataService, IAzureAdB2cLoginService b2cLoginService, IAuthDataService authDataService) {
             this.generalDataService = generalDataService;
             this.b2cLoginService = b2cLoginService;
