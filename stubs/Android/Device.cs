@@ -357,7 +357,7 @@ namespace StandIn
                     return $"{name} NavigationView menu: " + string.Join(", ", items.Select(MenuText));
                 case SfSchedule schedule:
                     return $"{name} SfSchedule {schedule}" + string.Concat(schedule.VisibleAppointments.Select((a, i) =>
-                        $"\n  [{i}] {SfSchedule.ToDate(a.StartTime):ddd dd-MM HH:mm}-{SfSchedule.ToDate(a.EndTime):HH:mm} {a.Subject}"));
+                        $"\n  [{i}] {SfSchedule.ToDate(a.StartTime):ddd dd-MM HH:mm}-{SfSchedule.ToDate(a.EndTime):HH:mm} {a.Subject}{TextColor(a.View)}"));
                 case AndroidX.AppCompat.Widget.Toolbar toolbar:
                     return $"{name} Toolbar \"{toolbar.Title}\"";
                 case Android.Webkit.WebView web:
@@ -371,6 +371,10 @@ namespace StandIn
                     return view.Id != 0 && Res.NameOf(view.Id) != null && (view.Tappable.Length > 0 || !(view is ViewGroup)) ? $"{name} {view.Kind ?? view.GetType().Name}{view.Tappable}{disabled}" : null;
             }
         }
+
+        /// <summary>The text colour of an appointment's view, as the schedule shows it.</summary>
+        static string TextColor(View view)
+            => (view as TextView ?? (view as ViewGroup)?.Children.OfType<TextView>().FirstOrDefault()) is TextView text ? $" (text #{text.TextColor & 0xFFFFFF:X6})" : "";
 
         // ---- acting on the screen ----
 

@@ -308,6 +308,8 @@ namespace StandIn
                 current = current.GetType().GetProperty(name)?.GetValue(current);
             }
             value = current;
+            // As MvvmCross does, a click bound to a command that cannot execute leaves its view disabled.
+            if (target == "Click" && current is ICommand command) view.Enabled = command.CanExecute(commandParameter);
             if (target == "Click" || target == "LongClick") return;
             updating = true;
             try
