@@ -14,9 +14,9 @@ namespace Torlelia.Dorlavan.Tests
     /// </summary>
     public sealed class PhoneHost : IDisposable
     {
-        public PhoneHost(IDictionary<string, string> settings = null, bool start = true)
+        public PhoneHost(IDictionary<string, string> settings = null, bool start = true, string dataFile = null)
         {
-            Api = MobileApiHost.Start();
+            Api = MobileApiHost.Start(dataFile: dataFile);
             DataFolder = Directory.CreateTempSubdirectory("phone").FullName;
             var stored = new Dictionary<string, string>(settings ?? new Dictionary<string, string>()) { ["ServerEndpoint"] = Api.Address };
             Device = new Device(DataFolder, stored);

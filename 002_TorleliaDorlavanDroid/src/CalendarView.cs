@@ -42,6 +42,8 @@ namespace Torlelia.Dorlavan.Droid
         /// </summary>
         private DateTime _scrollTimeStamp = DateTime.Now;
 
+        private int _refreshCount;
+
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             LinearLayout container = view?.FindViewById<LinearLayout>(Resource.Id.container);
@@ -212,10 +214,11 @@ namespace Torlelia.Dorlavan.Droid
 
         /// <summary>
         /// Builds the items away from the main thread and assigns them on the main thread once
-        /// scrolling has paused.
+        /// scrolling has paused; items of a refresh that a later one overtook are dropped.
         /// </summary>
         public async void RefreshSchedulerView()
         {
+            var refresh = System.Threading.Interlocked.Increment(ref _refreshCount);
             try
             {
                 var items = await Task.Run(() =>
@@ -263,7 +266,8 @@ namespace Torlelia.Dorlavan.Droid
 
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    _schedule.ItemsSource = items;
+                    if (refresh == _refreshCount)
+                        _schedule.ItemsSource = items;
                 });
             }
             catch (Exception ex)
