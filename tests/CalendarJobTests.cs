@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using MobileApi;
 using MvvmCross;
-using MvvmCross.Navigation;
+using Plugin.Fingerprint;
 using Newtonsoft.Json.Linq;
 using Torlelia.Dorlavan.Core;
 using Torlelia.Dorlavan.Droid;
@@ -19,15 +19,22 @@ namespace Torlelia.Dorlavan.Tests
     {
         static readonly DateTime Today = DateTime.Today;
 
-        /// <summary>jvdberg signed in, on the calendar (the first screen after sign-in).</summary>
+        /// <summary>jvdberg's first sign-in (pincode 12345, no fingerprint sensor), up to the calendar.</summary>
         static PhoneHost SignedIn(IDictionary<string, string> settings = null, string dataFile = null)
         {
             var phone = new PhoneHost(settings, dataFile: dataFile);
-            var auth = Mvx.IoCProvider.Resolve<IAuthDataService>();
-            Assert.True(auth.AuthenticateUser("jvdberg", "Welkom01").Result.Success);
-            Assert.True(auth.ActivateUser(phone.Api.ActivationCode(Core.Helpers.Settings.DeviceId).Value).Result.Success);
-            phone.Device.Run(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<MainViewModel>());
-            Until(phone, s => s.Contains("09:00-09:30 Vries, de, Anna"));
+            CrossFingerprint.Current.Available = false;
+            try
+            {
+                phone.Type("txtUsername", "jvdberg").Tap("btnNext").Type("txtPassword", "Welkom01").Tap("btnLogin").Tap("btnAccept");
+                phone.Type("txtActivationCode", phone.Api.ActivationCode(Core.Helpers.Settings.DeviceId).ToString()).Tap("btnActivate");
+                phone.Type("txtField", "12345").Type("txtField", "12345");
+                Until(phone, s => s.Contains("09:00-09:30 Vries, de, Anna"));
+            }
+            finally
+            {
+                CrossFingerprint.Current.Available = true;
+            }
             return phone;
         }
 
@@ -141,9 +148,10 @@ namespace Torlelia.Dorlavan.Tests
         public void NewAppointmentFromAPatientsAppointmentListHasThePatientChosen()
         {
             using var phone = SignedIn();
-            var patient = Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientDetail("2001").Result.Data;
-            phone.Device.Run(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<PatientAppointmentsViewModel, Patient>(patient));
-            var screen = phone.WaitIdle().Tap("btnAdd").Answer("Behandeling").Screen;
+            TapAppointment(phone, "09:00-09:30 Vries").Answer("Patiënt weergeven");
+            var screen = Until(phone, s => s.Contains("Volgende afspraak"));
+            Assert.StartsWith("== PatientDetailView", screen);
+            screen = phone.Item("list", 1).Tap("btnAdd").Answer("Behandeling").Screen;
             Assert.StartsWith("== EditAppointmentView: Nieuwe Behandeling", screen);
             Assert.Contains("txtPatient TextView \"Vries, de, Anna\"", screen);
             Assert.Contains("txtAgenda TextView \"Joris van den Berg\"", screen);
