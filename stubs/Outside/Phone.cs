@@ -88,7 +88,7 @@ namespace StandIn
             Changed?.Invoke();
         }
 
-        /// <summary>Forgets open questions and shown items, for a new start of the phone.</summary>
+        /// <summary>Forgets open questions, shown items and permission answers, for a new start of the phone.</summary>
         public static void Reset()
         {
             lock (gate)
@@ -96,6 +96,7 @@ namespace StandIn
                 questions.Clear();
                 Shown.Clear();
             }
+            Plugin.Permissions.BasePermission.Forget();
             Loading = false;
         }
     }
