@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using MobileApi;
 using MvvmCross;
-using MvvmCross.Platforms.Android.Views;
 using StandIn;
 using Torlelia.Dorlavan.Core;
 using Torlelia.Dorlavan.Droid;
@@ -18,22 +16,21 @@ namespace Torlelia.Dorlavan.Tests
     /// <summary>The media jobs on the phone: add photos, files, audio and scans to a patient, the Media screen, permissions, the queue across starts.</summary>
     public class MediaJobTests
     {
-        /// <summary>Signs in as jvdberg (the sign-in screens are another job's) and opens Media from the menu.</summary>
-        static Device MediaScreen(Device device, MobileApiHost api)
+        /// <summary>jvdberg's first sign-in on the phone (pincode 12345, no fingerprint), then Media from the menu.</summary>
+        static Device MediaScreen(PhoneHost phone)
         {
-            SignIn(api);
-            device.Run(() => ((BaseViewModel)((MvxActivity)device.TopActivity).ViewModel).NavigateAndClearStack<MainViewModel>());
-            device.WaitIdle();
+            phone.Type("txtUsername", "jvdberg").Tap("btnNext").Type("txtPassword", "Welkom01").Tap("btnLogin").Tap("btnAccept")
+                .Type("txtActivationCode", phone.Api.ActivationCode(Core.Helpers.Settings.DeviceId).ToString()).Tap("btnActivate")
+                .Type("txtField", "12345").Type("txtField", "12345").Tap("btnDoNotUseFingerprint");
+            return Media(phone.Device);
+        }
+
+        static Device Media(Device device)
+        {
+            Until(device, "== MainView: Agenda");
             device.Menu("media");
             Until(device, "== MainView: Media");
             return device;
-        }
-
-        static void SignIn(MobileApiHost api)
-        {
-            var auth = Mvx.Resolve<IAuthDataService>();
-            Assert.True(auth.AuthenticateUser("jvdberg", "Welkom01").Result.Success);
-            Assert.True(!(api.ActivationCode(Core.Helpers.Settings.DeviceId) is int code) || auth.ActivateUser(code).Result.Success);
         }
 
         static string Until(Device device, string text)
@@ -59,7 +56,7 @@ namespace Torlelia.Dorlavan.Tests
         public void PhotoFromTheCameraOrAPickedFileIsQueuedForAPatientAndUploaded()
         {
             using var phone = new PhoneHost(new Dictionary<string, string> { ["PhotoTakeQuality"] = "1" });
-            var device = MediaScreen(phone.Device, phone.Api);
+            var device = MediaScreen(phone);
             var photo = NewFile(phone.DataFolder, "shot.jpg", 150000);
 
             phone.Tap("btnTakePhoto").Answer("Foto maken").Answer("Allow").Answer("Allow");
@@ -84,7 +81,7 @@ namespace Torlelia.Dorlavan.Tests
         public void RecordedAudioIsQueuedAndUploaded()
         {
             using var phone = new PhoneHost();
-            var device = MediaScreen(phone.Device, phone.Api);
+            var device = MediaScreen(phone);
             var sound = NewFile(phone.DataFolder, "voice.m4a", 5000);
 
             phone.Tap("btnRecordAudio").Answer("Allow").Tap("btnRecord");
@@ -100,7 +97,7 @@ namespace Torlelia.Dorlavan.Tests
         public void ScannedPagesAreUploadedAsOnePdf()
         {
             using var phone = new PhoneHost();
-            var device = MediaScreen(phone.Device, phone.Api);
+            var device = MediaScreen(phone);
             var page = NewFile(phone.DataFolder, "page.png");
 
             phone.Tap("btnScan").Tap("btnPatient").Item("lstPatients", 1).Tap("btnSave");
@@ -125,7 +122,7 @@ namespace Torlelia.Dorlavan.Tests
                 Path = video, FileName = "oefening", Extension = ".mp4", MediaType = MediaType.Video,
                 Patient = new Patient { Id = "2001", DisplayName = "Vries, de, Anna" }, Status = MediaUploadStatus.Failed
             });
-            var device = MediaScreen(phone.Device, phone.Api);
+            var device = MediaScreen(phone);
             Assert.Contains(Listed("oefening.mp4", "Uploaden mislukt"), phone.Screen);
 
             phone.Item("list", 0).Answer("Opnieuw uploaden");
@@ -146,7 +143,7 @@ namespace Torlelia.Dorlavan.Tests
         public void ADeniedPermissionGivesTheMessageAndTheWayToTheSettings()
         {
             using var phone = new PhoneHost();
-            MediaScreen(phone.Device, phone.Api);
+            MediaScreen(phone);
 
             phone.Tap("btnTakePhoto").Answer("Foto maken").Answer("Deny");
             Assert.Contains("? confirm: Uw heeft de 'CameraPermission' rechten uit staan om deze actie uit te voeren, wilt u de rechten van deze applicatie aanpassen?", phone.Screen);
@@ -163,7 +160,7 @@ namespace Torlelia.Dorlavan.Tests
         {
             using var phone = new PhoneHost();
             var photo = NewFile(phone.DataFolder, "rug.jpg", 150000);
-            SignIn(phone.Api);
+            MediaScreen(phone);
             // What a run stopped after the first chunk leaves behind, and an upload finished two hours ago.
             var anna = new Patient { Id = "2001", DisplayName = "Vries, de, Anna" };
             var pending = new MediaItemStorage { Path = photo, FileName = "rug", Extension = ".jpg", Patient = anna, Status = MediaUploadStatus.Uploading, MediaId = Guid.NewGuid().ToString(), ChunkSize = 65536 };
@@ -174,10 +171,12 @@ namespace Torlelia.Dorlavan.Tests
             db.UpserMediaItem(pending);
             db.UpserMediaItem(new MediaItemStorage { FileName = "oud", Extension = ".jpg", Patient = anna, Status = MediaUploadStatus.Uploaded, TimeStamp = DateTime.UtcNow.AddHours(-2) });
             phone.Device.Dispose();
+            Core.Helpers.Settings.AccessToken = null;
 
             using var again = new Device(phone.DataFolder);
             again.Start(typeof(MainApplication));
-            var screen = Until(MediaScreen(again, phone.Api), Listed("rug.jpg", "Toegevoegd"));
+            again.Type("txtField", "12345");
+            var screen = Until(Media(again), Listed("rug.jpg", "Toegevoegd"));
             Assert.DoesNotContain("oud.jpg", screen);
             Assert.Equal(File.ReadAllBytes(photo), phone.Api.UploadedFile("2001", "rug.jpg"));
         }
