@@ -19,12 +19,12 @@ namespace Torlelia.Dorlavan.Droid {
 		{
 			public const int action_filter = 0x7f0a0001;
 			public const int action_search = 0x7f0a0002;
+			public const int calendar = 0x7f0a0015;
 			public const int container = 0x7f0a0003;
 			public const int content_frame = 0x7f0a0004;
 			public const int drawerLayout = 0x7f0a0005;
 			public const int image = 0x7f0a0006;
 			public const int imgAppUpdateNotification = 0x7f0a0007;
-			public const int nav_dashboard = 0x7f0a0008;
 			public const int navigationView = 0x7f0a0009;
 			public const int pnlEnd = 0x7f0a000a;
 			public const int pnlPincodeContainer = 0x7f0a000b;
@@ -66,9 +66,11 @@ namespace Torlelia.Dorlavan.Droid {
 			public const int PatientAppointmentsView = 0x7f0c0014;
 			public const int PatientFilterView = 0x7f0c0015;
 			public const int PatientGoalsView = 0x7f0c0016;
+			public const int PatientInfoView = 0x7f0c001f;
 			public const int PatientJournalsView = 0x7f0c0017;
 			public const int PatientMeasurementView = 0x7f0c0018;
 			public const int PatientTasksView = 0x7f0c0019;
+			public const int PictureViewerView = 0x7f0c0020;
 			public const int PincodeSetupView = 0x7f0c001a;
 			public const int PincodeValidationView = 0x7f0c001b;
 			public const int SelectPatientView = 0x7f0c001c;
