@@ -53,7 +53,7 @@ namespace Torlelia.Dorlavan.Tests
         static string Listed(string name, string status) => $"\"{name}\" | txtPatient TextView \"Vries, de, Anna\" | txtStatus TextView \"{status}\"";
 
         [Fact]
-        public void PhotoFromTheCameraOrAPickedFileIsQueuedForAPatientAndUploaded()
+        public void PhotoFromTheMediaScreenOrAFileFromThePatientIsQueuedAndUploaded()
         {
             using var phone = new PhoneHost(new Dictionary<string, string> { ["PhotoTakeQuality"] = "1" });
             var device = MediaScreen(phone);
@@ -71,9 +71,14 @@ namespace Torlelia.Dorlavan.Tests
             Until(device, Listed("knie.jpg", "Toegevoegd"));
             Assert.Equal(File.ReadAllBytes(photo), phone.Api.UploadedFile("2001", "knie.jpg"));
 
+            // From the patient's detail screen a picked file is for that patient.
             var letter = NewFile(phone.DataFolder, "brief.docx", 3000);
-            phone.Tap("btnPickFile").Answer(letter).Tap("btnPatient").Item("lstPatients", 1).Type("txtName", "brief").Tap("btnSave");
-            Until(device, Listed("brief.docx", "Toegevoegd"));
+            device.Menu("patientlist");
+            Until(device, "\"Vries, de, Anna\"");
+            phone.Item("list", 1).Tap("btnAddMedia").Answer("Bestand kiezen").Answer(letter);
+            Assert.Contains("btnPatient Button \"Vries, de, Anna\"", phone.Type("txtName", "brief").Screen);
+            phone.Tap("btnSave");
+            for (var i = 0; i < 50 && phone.Api.UploadedFile("2001", "brief.docx") == null; i++) Thread.Sleep(100);
             Assert.Equal(File.ReadAllBytes(letter), phone.Api.UploadedFile("2001", "brief.docx"));
         }
 
