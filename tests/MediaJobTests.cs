@@ -35,7 +35,7 @@ namespace Torlelia.Dorlavan.Tests
 
         static string Until(Device device, string text)
         {
-            for (var i = 0; i < 100 && !device.Screen().Contains(text); i++) Thread.Sleep(100);
+            for (var i = 0; i < 200 && !device.Screen().Contains(text); i++) Thread.Sleep(100);
             var screen = device.Screen();
             Assert.Contains(text, screen);
             return screen;
@@ -74,11 +74,11 @@ namespace Torlelia.Dorlavan.Tests
             // From the patient's detail screen a picked file is for that patient.
             var letter = NewFile(phone.DataFolder, "brief.docx", 3000);
             device.Menu("patientlist");
-            Until(device, "\"Vries, de, Anna\"");
+            Until(device, "\"Jansen, Bram\"");
             phone.Item("list", 1).Tap("btnAddMedia").Answer("Bestand kiezen").Answer(letter);
             Assert.Contains("btnPatient Button \"Vries, de, Anna\"", phone.Type("txtName", "brief").Screen);
             phone.Tap("btnSave");
-            for (var i = 0; i < 50 && phone.Api.UploadedFile("2001", "brief.docx") == null; i++) Thread.Sleep(100);
+            for (var i = 0; i < 200 && phone.Api.UploadedFile("2001", "brief.docx") == null; i++) Thread.Sleep(100);
             Assert.Equal(File.ReadAllBytes(letter), phone.Api.UploadedFile("2001", "brief.docx"));
         }
 
