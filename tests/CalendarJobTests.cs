@@ -29,7 +29,7 @@ namespace Torlelia.Dorlavan.Tests
                 phone.Type("txtUsername", "jvdberg").Tap("btnNext").Type("txtPassword", "Welkom01").Tap("btnLogin").Tap("btnAccept");
                 phone.Type("txtActivationCode", phone.Api.ActivationCode(Core.Helpers.Settings.DeviceId).ToString()).Tap("btnActivate");
                 phone.Type("txtField", "12345").Type("txtField", "12345");
-                Until(phone, s => s.Contains("09:00-09:30 Vries, de, Anna"));
+                phone.WaitFor(s => s.Contains("09:00-09:30 Vries, de, Anna"));
             }
             finally
             {
@@ -38,18 +38,6 @@ namespace Torlelia.Dorlavan.Tests
             return phone;
         }
 
-        /// <summary>The screen once it shows what is awaited (month loads finish off the UI thread).</summary>
-        static string Until(PhoneHost phone, Func<string, bool> shows)
-        {
-            var screen = phone.Screen;
-            for (var i = 0; i < 50 && !shows(screen); i++)
-            {
-                Thread.Sleep(100);
-                screen = phone.Screen;
-            }
-            Assert.True(shows(screen), screen);
-            return screen;
-        }
 
         static string Day(DateTime d) => d.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
@@ -74,7 +62,7 @@ namespace Torlelia.Dorlavan.Tests
 
             screen = phone.Item("tabs", 2).Type("SfSchedule", Day(Today.AddDays(7))).Screen;
             Assert.Contains("SfSchedule MonthView", screen);
-            screen = Until(phone.Tap("SfSchedule"), s => s.Contains("09:00-09:30 Vries"));
+            screen = phone.Tap("SfSchedule").WaitFor(s => s.Contains("09:00-09:30 Vries"));
             Assert.Contains($"SfSchedule DayView {Today.AddDays(7).ToString("ddd yyyy-MM-dd", CultureInfo.InvariantCulture)}", screen);
             Assert.Contains("tabs TabLayout [0] Dag*", screen);
         }
@@ -83,9 +71,9 @@ namespace Torlelia.Dorlavan.Tests
         public void AnotherTherapistsCalendarShowsItsAppointments()
         {
             using var phone = SignedIn();
-            Until(phone, s => s.Contains("btnSelectTherapist Button \"Joris van den Berg\""));
+            phone.WaitFor(s => s.Contains("btnSelectTherapist Button \"Joris van den Berg\""));
             phone.Tap("btnSelectTherapist").Answer("Sanne Meijer");
-            var screen = Until(phone, s => s.Contains("Visser, Daan"));
+            var screen = phone.WaitFor(s => s.Contains("Visser, Daan"));
             Assert.Contains("btnSelectTherapist Button \"Sanne Meijer\"", screen);
             Assert.Contains("13:00-13:15 Materiaal bestellen", screen);
             Assert.DoesNotContain("Teamoverleg", screen);
@@ -120,7 +108,7 @@ namespace Torlelia.Dorlavan.Tests
             screen = phone.Answer("OK").Tap("pnlEnd").Answer(Day(day.AddDays(1))).Answer("10:30").Tap("btnSave").Screen;
             Assert.Contains("? confirm: Deze afspraak omvat meerdere dagen, is dat gewenst?", screen);
             phone.Answer("Nee").Tap("pnlEnd").Answer(Day(day)).Answer("11:15").Type("txtDescription", "Eerste afspraak").Tap("btnSave");
-            Until(phone, s => s.Contains("10:00-11:15 Vries, de, Anna"));
+            phone.WaitFor(s => s.Contains("10:00-11:15 Vries, de, Anna"));
         }
 
         [Fact]
@@ -136,11 +124,11 @@ namespace Torlelia.Dorlavan.Tests
                 Assert.Matches(locked + ".* \\(disabled\\)", screen);
             }
             phone.Tap("pnlStart").Answer(Day(Today)).Answer("13:00").Tap("btnSave");
-            screen = Until(phone, s => s.Contains("13:00-13:30 Vries, de, Anna"));
+            screen = phone.WaitFor(s => s.Contains("13:00-13:30 Vries, de, Anna"));
             Assert.DoesNotContain("09:00-09:30 Vries", screen);
 
             Assert.StartsWith("== EditPatientJournalView", TapAppointment(phone, "13:00-13:30 Vries").Answer("Journaal bewerken").Screen);
-            Until(phone.Back(), s => s.StartsWith("== MainView"));
+            phone.Back().WaitFor(s => s.StartsWith("== MainView"));
             Assert.StartsWith("== PatientDetailView", TapAppointment(phone, "13:00-13:30 Vries").Answer("Patiënt weergeven").Screen);
         }
 
@@ -149,7 +137,7 @@ namespace Torlelia.Dorlavan.Tests
         {
             using var phone = SignedIn();
             TapAppointment(phone, "09:00-09:30 Vries").Answer("Patiënt weergeven");
-            var screen = Until(phone, s => s.Contains("Volgende afspraak"));
+            var screen = phone.WaitFor(s => s.Contains("Volgende afspraak"));
             Assert.StartsWith("== PatientDetailView", screen);
             screen = phone.Item("list", 1).Tap("btnAdd").Answer("Behandeling").Screen;
             Assert.StartsWith("== EditAppointmentView: Nieuwe Behandeling", screen);
@@ -157,7 +145,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("txtAgenda TextView \"Joris van den Berg\"", screen);
             var day = Today.AddDays(4);
             phone.Tap("txtEpisode").Answer("Knieklachten rechts").Tap("pnlStart").Answer(Day(day)).Answer("15:00").Tap("btnSave");
-            screen = Until(phone, s => s.Contains(day.ToString("ddd dd MMM yyyy")));
+            screen = phone.WaitFor(s => s.Contains(day.ToString("ddd dd MMM yyyy")));
             Assert.StartsWith("== PatientAppointmentsView", screen);
             Assert.Contains("\"15:00 - 15:30\"", screen);
         }

@@ -27,19 +27,12 @@ namespace Torlelia.Dorlavan.Tests
 
         static Device Media(Device device)
         {
-            Until(device, "== MainView: Agenda");
+            PhoneHost.WaitFor(device, "== MainView: Agenda");
             device.Menu("media");
-            Until(device, "== MainView: Media");
+            PhoneHost.WaitFor(device, "== MainView: Media");
             return device;
         }
 
-        static string Until(Device device, string text)
-        {
-            for (var i = 0; i < 200 && !device.Screen().Contains(text); i++) Thread.Sleep(100);
-            var screen = device.Screen();
-            Assert.Contains(text, screen);
-            return screen;
-        }
 
         /// <summary>A file on the phone, in its cache where the app keeps media, or a 1x1 PNG.</summary>
         static string NewFile(string folder, string name, int size = 0)
@@ -68,13 +61,13 @@ namespace Torlelia.Dorlavan.Tests
             phone.Type("txtName", " ").Tap("btnSave");
             Assert.Contains("? alert: Er is geen bestandsnaam opgegeven", phone.Screen);
             phone.Answer("OK").Type("txtName", "knie").Tap("btnSave");
-            Until(device, Listed("knie.jpg", "Toegevoegd"));
+            PhoneHost.WaitFor(device, Listed("knie.jpg", "Toegevoegd"));
             Assert.Equal(File.ReadAllBytes(photo), phone.Api.UploadedFile("2001", "knie.jpg"));
 
             // From the patient's detail screen a picked file is for that patient.
             var letter = NewFile(phone.DataFolder, "brief.docx", 3000);
             device.Menu("patientlist");
-            Until(device, "\"Jansen, Bram\"");
+            PhoneHost.WaitFor(device, "\"Jansen, Bram\"");
             phone.Item("list", 1).Tap("btnAddMedia").Answer("Bestand kiezen").Answer(letter);
             Assert.Contains("btnPatient Button \"Vries, de, Anna\"", phone.Type("txtName", "brief").Screen);
             phone.Tap("btnSave");
@@ -94,7 +87,7 @@ namespace Torlelia.Dorlavan.Tests
             phone.Answer(sound).Tap("btnStop").Tap("btnAdd");
             Assert.Contains("== AddMediaView", phone.Screen);
             phone.Tap("btnPatient").Item("lstPatients", 1).Type("txtName", "stem").Tap("btnSave");
-            Until(device, Listed("stem.m4a", "Toegevoegd"));
+            PhoneHost.WaitFor(device, Listed("stem.m4a", "Toegevoegd"));
             Assert.Equal(File.ReadAllBytes(sound), phone.Api.UploadedFile("2001", "stem.m4a"));
         }
 
@@ -111,7 +104,7 @@ namespace Torlelia.Dorlavan.Tests
             phone.Tap("btnAddPage").Answer("Kies foto uit galerij").Answer("Allow").Answer(page);
             Assert.Contains("[1] txtTitle TextView \"2.\"", phone.Screen);
             phone.Type("txtName", "verwijzing").Tap("btnSave");
-            Until(device, Listed("verwijzing.pdf", "Toegevoegd"));
+            PhoneHost.WaitFor(device, Listed("verwijzing.pdf", "Toegevoegd"));
             var pdf = Encoding.Latin1.GetString(phone.Api.UploadedFile("2001", "verwijzing.pdf"));
             Assert.StartsWith("%PDF", pdf);
             Assert.Equal(2, Regex.Matches(pdf, @"/Type\s*/Page\b(?!s)").Count);
@@ -131,7 +124,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains(Listed("oefening.mp4", "Uploaden mislukt"), phone.Screen);
 
             phone.Item("list", 0).Answer("Opnieuw uploaden");
-            Until(device, Listed("oefening.mp4", "Toegevoegd"));
+            PhoneHost.WaitFor(device, Listed("oefening.mp4", "Toegevoegd"));
             Assert.Equal(File.ReadAllBytes(video), phone.Api.UploadedFile("2001", "oefening.mp4"));
 
             phone.Item("list", 0);
@@ -140,7 +133,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("opened: android.intent.action.VIEW content://nl.torlelia.dorlavan.fileprovider/oefening.mp4 (video/mp4)", Phone.Shown);
             Assert.Equal(File.ReadAllBytes(video), File.ReadAllBytes(Path.Combine(phone.DataFolder, "storage", "Movies", "oefening.mp4")));
             phone.Item("list", 0).Answer("Verwijderen");
-            Until(device, "list MvxListView 0 items");
+            PhoneHost.WaitFor(device, "list MvxListView 0 items");
             Assert.False(File.Exists(video));
         }
 
@@ -181,7 +174,7 @@ namespace Torlelia.Dorlavan.Tests
             using var again = new Device(phone.DataFolder);
             again.Start(typeof(MainApplication));
             again.Type("txtField", "12345");
-            var screen = Until(Media(again), Listed("rug.jpg", "Toegevoegd"));
+            var screen = PhoneHost.WaitFor(Media(again), Listed("rug.jpg", "Toegevoegd"));
             Assert.DoesNotContain("oud.jpg", screen);
             Assert.Equal(File.ReadAllBytes(photo), phone.Api.UploadedFile("2001", "rug.jpg"));
         }

@@ -36,9 +36,7 @@ namespace Torlelia.Dorlavan.Tests
         /// <summary>Picks a drawer menu item; the screen changes after the drawer's closing delay.</summary>
         void MainMenu(string id, string title)
         {
-            phone.WaitIdle().Menu(id);
-            for (var i = 0; i < 100 && !phone.Screen.StartsWith("== MainView: " + title); i++) Thread.Sleep(100);
-            Assert.StartsWith("== MainView: " + title, phone.Screen);
+            phone.WaitIdle().Menu(id).WaitFor(screen => screen.StartsWith("== MainView: " + title));
         }
 
         /// <summary>What the server holds now, read through the app's data service.</summary>

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using MobileApi;
 using StandIn;
 using Torlelia.Dorlavan.Droid;
+using Xunit;
 
 namespace Torlelia.Dorlavan.Tests
 {
@@ -38,6 +40,26 @@ namespace Torlelia.Dorlavan.Tests
         public PhoneHost Back() { Device.Back(); return this; }
         public PhoneHost Answer(string text) { Device.Answer(text); return this; }
         public PhoneHost WaitIdle() { Device.WaitIdle(); return this; }
+
+        /// <summary>
+        /// The screen once it shows what is awaited, for what comes after a delay the UI does not
+        /// count as work (the drawer's closing, loads that finish off the UI thread).
+        /// </summary>
+        public static string WaitFor(Device device, Func<string, bool> shows)
+        {
+            var screen = device.Screen();
+            for (var i = 0; i < 200 && !shows(screen); i++)
+            {
+                Thread.Sleep(100);
+                screen = device.Screen();
+            }
+            Assert.True(shows(screen), screen);
+            return screen;
+        }
+
+        public static string WaitFor(Device device, string text) => WaitFor(device, screen => screen.Contains(text));
+
+        public string WaitFor(Func<string, bool> shows) => WaitFor(Device, shows);
 
         public void Dispose()
         {

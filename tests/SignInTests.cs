@@ -16,18 +16,6 @@ namespace Torlelia.Dorlavan.Tests
     /// <summary>The sign-in jobs, from the first screen to the main screen and back, on the phone against the API stand-in.</summary>
     public class SignInTests
     {
-        /// <summary>Waits for text that comes after a delay the UI does not count as work (e.g. the drawer's closing).</summary>
-        static string WaitFor(Device device, string text)
-        {
-            var screen = device.Screen();
-            for (var i = 0; i < 100 && !screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                screen = device.Screen();
-            }
-            Assert.True(screen.Contains(text), text + " not in:\n" + screen);
-            return screen;
-        }
 
         static PhoneHost Alert(PhoneHost phone, string message)
         {
@@ -37,7 +25,7 @@ namespace Torlelia.Dorlavan.Tests
 
         static void Alert(Device device, string message)
         {
-            WaitFor(device, "? alert: " + message);
+            PhoneHost.WaitFor(device, "? alert: " + message);
             device.Answer("OK");
         }
 
@@ -57,7 +45,7 @@ namespace Torlelia.Dorlavan.Tests
             try
             {
                 ToPincodeSetup(phone).Type("txtField", "12345").Type("txtField", "12345");
-                WaitFor(phone.Device, "== MainView: Agenda");
+                PhoneHost.WaitFor(phone.Device, "== MainView: Agenda");
             }
             finally
             {
@@ -167,7 +155,7 @@ namespace Torlelia.Dorlavan.Tests
             phone.Tap("btnUseFingerprint").Answer("other finger");
             Assert.StartsWith("== FingerprintSetupView", phone.Screen);
             phone.Tap("btnUseFingerprint").Answer("touch");
-            WaitFor(phone.Device, "== MainView: Agenda");
+            PhoneHost.WaitFor(phone.Device, "== MainView: Agenda");
             Assert.Equal("12345", Settings.UserPincode);
             Assert.True(Settings.UseFingerprintLogin);
         }
@@ -181,25 +169,25 @@ namespace Torlelia.Dorlavan.Tests
             try
             {
                 var device = Restart(phone);
-                var screen = WaitFor(device, "? fingerprint: Inloggen met vingerafdruk");
+                var screen = PhoneHost.WaitFor(device, "? fingerprint: Inloggen met vingerafdruk");
                 Assert.Contains("imgAppUpdateNotification ImageView", screen);
                 device.Answer("other finger");
                 Assert.Contains("txtDescription TextView \"Geef uw pincode op om in te loggen\"", device.Screen());
                 device.Type("txtField", "54321");
                 Alert(device, "Incorrecte pincode");
                 device.Type("txtField", "12345");
-                WaitFor(device, "== MainView: Agenda");
+                PhoneHost.WaitFor(device, "== MainView: Agenda");
 
                 device = Restart(phone);
-                WaitFor(device, "? fingerprint:");
+                PhoneHost.WaitFor(device, "? fingerprint:");
                 device.Answer("touch");
-                WaitFor(device, "== MainView: Agenda");
+                PhoneHost.WaitFor(device, "== MainView: Agenda");
 
                 // Log out after a visit to another screen of the menu asks for the finger once.
                 device.Menu("tasks");
-                WaitFor(device, "== MainView: Taken");
+                PhoneHost.WaitFor(device, "== MainView: Taken");
                 device.Menu("logoff");
-                WaitFor(device, "? fingerprint:");
+                PhoneHost.WaitFor(device, "? fingerprint:");
                 device.Answer("cancel");
                 Assert.DoesNotContain("? fingerprint:", device.Screen());
 
@@ -262,20 +250,20 @@ namespace Torlelia.Dorlavan.Tests
             ToMain(phone);
             Mvx.IoCProvider.Resolve<IDatabaseService>().UpserMediaItem(new MediaItemStorage { Status = MediaUploadStatus.Idle, Patient = new Patient { Id = "2001" } });
             phone.Menu("logoff");
-            WaitFor(phone.Device, "? confirm: Er is nog 1 item dat geüpload moet worden. Wilt u toch uitloggen?");
+            PhoneHost.WaitFor(phone.Device, "? confirm: Er is nog 1 item dat geüpload moet worden. Wilt u toch uitloggen?");
             phone.Answer("Nee");
             Assert.StartsWith("== MainView", phone.Screen);
             phone.Menu("logoff");
-            WaitFor(phone.Device, "? confirm:");
+            PhoneHost.WaitFor(phone.Device, "? confirm:");
             phone.Answer("Ja");
-            WaitFor(phone.Device, "== LoginView");
+            PhoneHost.WaitFor(phone.Device, "== LoginView");
 
             phone.Type("txtField", "12345");
-            WaitFor(phone.Device, "== MainView: Agenda");
+            PhoneHost.WaitFor(phone.Device, "== MainView: Agenda");
             Assert.Equal("12345", Settings.UserPincode);
             Settings.ActivityTimeStamp = DateTime.Now.AddMinutes(-Settings.AutoLogOffTimespan - 1).ToString("O");
             phone.Menu("tasks");
-            WaitFor(phone.Device, "== LoginView");
+            PhoneHost.WaitFor(phone.Device, "== LoginView");
         }
 
         [Fact]
@@ -294,7 +282,7 @@ namespace Torlelia.Dorlavan.Tests
                 Settings.AccessToken = "expired";
                 Settings.RefreshToken = "unknown";
                 Assert.False(data.GetSubCompanies().Result.Success);
-                WaitFor(phone.Device, "== FirstLoginView");
+                PhoneHost.WaitFor(phone.Device, "== FirstLoginView");
                 Assert.False(Settings.UserStored);
                 Assert.Equal(string.Empty, Settings.UserPincode);
                 Assert.Equal(string.Empty, Settings.RefreshToken);
@@ -304,7 +292,7 @@ namespace Torlelia.Dorlavan.Tests
             {
                 phone.Api.SetBlocked("jvdberg", true);
                 Assert.False(Mvx.IoCProvider.Resolve<IGeneralDataService>().GetSubCompanies().Result.Success);
-                WaitFor(phone.Device, "== FirstLoginView");
+                PhoneHost.WaitFor(phone.Device, "== FirstLoginView");
                 Assert.False(Settings.UserStored);
                 Assert.Equal(string.Empty, Settings.UserPincode);
             }

@@ -151,7 +151,7 @@ namespace StandIn
             public Exception Error;
         }
 
-        /// <summary>Waits until the UI queue is empty and no started work is pending, unless that work waits on a question.</summary>
+        /// <summary>Waits until the UI queue is empty and no started work or server request is pending, unless that work waits on a question.</summary>
         public bool WaitIdle(int timeoutMs = 20000)
         {
             var deadline = Stopwatch.GetTimestamp() + timeoutMs * Stopwatch.Frequency / 1000;
@@ -159,7 +159,7 @@ namespace StandIn
             {
                 Thread.Sleep(20);
                 var quiet = (Stopwatch.GetTimestamp() - Interlocked.Read(ref lastChange)) * 1000 / Stopwatch.Frequency;
-                var settled = (context.Pending == 0 && !Phone.Loading) || Phone.Pending != null;
+                var settled = (context.Pending == 0 && !Phone.Loading && Phone.Requests == 0) || Phone.Pending != null;
                 if (queue.Count == 0 && busy == 0 && ((settled && quiet >= 300) || quiet >= 3000)) return true;
             }
             return false;

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace StandIn
@@ -38,6 +39,20 @@ namespace StandIn
         public static event Action Changed;
 
         public static bool Loading { get; private set; }
+
+        static int requests;
+
+        /// <summary>Requests to the server under way; the phone is not idle while one runs.</summary>
+        public static int Requests => Volatile.Read(ref requests);
+
+        public static void RequestStarted() => Interlocked.Increment(ref requests);
+
+        /// <summary>Counts as a change, so the answer's handling is waited for too.</summary>
+        public static void RequestEnded()
+        {
+            Interlocked.Decrement(ref requests);
+            Changed?.Invoke();
+        }
 
         /// <summary>Toasts, clipboard text and intents to other apps, in the order they were shown.</summary>
         public static List<string> Shown { get; } = new List<string>();

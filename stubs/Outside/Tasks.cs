@@ -2,6 +2,7 @@
 using System;
 using System.Diagnostics;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Sharpnado.Tasks
@@ -39,5 +40,20 @@ namespace Sharpnado.Tasks
 
 namespace ModernHttpClient
 {
-    public class NativeMessageHandler : HttpClientHandler { }
+    /// <summary>The phone's HTTP stack; it tells the phone while a request is under way.</summary>
+    public class NativeMessageHandler : HttpClientHandler
+    {
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            StandIn.Phone.RequestStarted();
+            try
+            {
+                return await base.SendAsync(request, cancellationToken);
+            }
+            finally
+            {
+                StandIn.Phone.RequestEnded();
+            }
+        }
+    }
 }
