@@ -37,17 +37,7 @@ namespace Torlelia.Dorlavan.Tests
         }
 
         /// <summary>Waits for text that comes after a delay the UI does not count as work (the drawer's closing).</summary>
-        static string WaitFor(PhoneHost phone, string text)
-        {
-            var screen = phone.Screen;
-            for (var i = 0; i < 100 && !screen.Contains(text); i++)
-            {
-                Thread.Sleep(100);
-                screen += phone.Screen;
-            }
-            Assert.Contains(text, screen);
-            return screen;
-        }
+        static string WaitFor(PhoneHost phone, string text) => PhoneHost.WaitFor(phone.Device, text);
 
         static string Open(PhoneHost phone, string menuId, string title) => WaitFor(phone.Menu(menuId), "== MainView: " + title);
 

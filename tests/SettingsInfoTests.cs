@@ -38,8 +38,7 @@ namespace Torlelia.Dorlavan.Tests
         /// <summary>The calendar's loading and the drawer's closing run on after the screen first goes idle.</summary>
         static void WaitFor(PhoneHost phone, string screen)
         {
-            var device = phone.Device;
-            for (var i = 0; i < 100 && !device.Run(() => $"{device.TopActivity?.GetType().Name}: {(device.TopActivity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportToolbar?.Title}").StartsWith(screen); i++) Thread.Sleep(100);
+            phone.WaitFor(shown => shown.StartsWith("== " + screen));
             phone.WaitIdle();
         }
 
