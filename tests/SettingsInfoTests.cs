@@ -17,9 +17,9 @@ namespace Torlelia.Dorlavan.Tests
     public class SettingsInfoTests
     {
         /// <summary>Signs jvdberg in on an activated phone, shows the main screen and opens a screen from the drawer menu.</summary>
-        static PhoneHost OnScreen(string menu, string title, IDictionary<string, string> settings = null)
+        static PhoneHost OnScreen(string menu, string title)
         {
-            var phone = new PhoneHost(settings);
+            var phone = new PhoneHost();
             var auth = Mvx.IoCProvider.Resolve<IAuthDataService>();
             Assert.True(auth.AuthenticateUser("jvdberg", "Welkom01").Result.Success);
             Assert.True(auth.ActivateUser(phone.Api.ActivationCode(Settings.DeviceId).Value).Result.Success);
@@ -49,7 +49,7 @@ namespace Torlelia.Dorlavan.Tests
         [Fact]
         public void SettingsAreStoredAndFollowed()
         {
-            using var phone = OnScreen("settings", "Instellingen", new Dictionary<string, string> { ["DevicePushId"] = "push-7" });
+            using var phone = OnScreen("settings", "Instellingen");
             Assert.Contains("version TextView \"Version: 1.0\"", phone.Screen);
 
             phone.Tap("notifications").Tap("appointment_notifications").Tap("appointment_notification_time").Answer("1.5 uur");
@@ -65,9 +65,11 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Equal(90, record.AppointmentNotificationsTime);
             Assert.Equal(60, Settings.AutoLogOffTimespan);
             Assert.True(Settings.UseFingerprintLogin);
+            Assert.True(Guid.TryParse(Settings.DevicePushId, out _));
+            Assert.Equal(Settings.DevicePushId, record.DevicePushId);
 
             phone.Tap("copy_push_id").Tap("quick_support");
-            Assert.Equal("push-7", Xamarin.Essentials.Clipboard.Text);
+            Assert.Equal(Settings.DevicePushId, Xamarin.Essentials.Clipboard.Text);
             Assert.Contains("toast: Copied PushId to clipboard", Phone.Shown);
             Assert.Contains("opened: android.intent.action.MAIN nl.torlelia.quicksupport", Phone.Shown);
 
@@ -140,6 +142,7 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Null(Phone.Pending);
             Assert.False(vm.UseFingerPrint);
 
+            Settings.DevicePushId = string.Empty;
             phone.Device.Run(() => vm.CopyPushIdToClipboardCommand.Execute());
             Assert.Equal("toast: PushId is empty", Phone.Shown.Last());
         }
