@@ -69,6 +69,16 @@ namespace Torlelia.Dorlavan.Droid
             return fragment;
         }
 
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            // The drawer outlives this view, so the toggle added with the view goes with it.
+            if (_drawerToggle != null)
+            {
+                (ParentActivity as INavigationActivity)?.DrawerLayout.RemoveDrawerListener(_drawerToggle);
+            }
+        }
+
         public override void OnConfigurationChanged(Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);

@@ -15,6 +15,7 @@ using Torlelia.Dorlavan.Core.Helpers;
 using Xamarin.Essentials;
 using Android.Graphics;
 using Google.Android.Material.Tabs;
+using Microsoft.AppCenter.Crashes;
 
 namespace Torlelia.Dorlavan.Droid
 {
@@ -272,6 +273,7 @@ namespace Torlelia.Dorlavan.Droid
             }
             catch (Exception ex)
             {
+                Crashes.TrackError(ex);
             }
         }
 

@@ -83,6 +83,7 @@ namespace Torlelia.Dorlavan.Droid
                         }
                         catch (Exception exception)
                         {
+                            UserDialogs.Instance.Alert("Het is niet gelukt om het bestand op te slaan.");
                         }
                     }
                     );

@@ -37,12 +37,11 @@ namespace Torlelia.Dorlavan.Droid
 
         public bool OnNavigationItemSelected(IMenuItem item)
         {
+            // Only one item stays checked at a time, because the previous one is cleared before
+            // the chosen one, which may be the same, is checked.
+            previousMenuItem?.SetChecked(false);
             item.SetCheckable(true);
             item.SetChecked(true);
-
-            // Only one item stays checked at a time, because the previous one is cleared when a
-            // new one is chosen.
-            previousMenuItem?.SetChecked(false);
             previousMenuItem = item;
 
             // Not awaited, so the drawer closes and navigation happens after this method has

@@ -43,13 +43,13 @@ namespace Torlelia.Dorlavan.Droid
             return System.Drawing.Color.White;
         }
 
+        public static Color PrimaryDroidColor { get; set; } = Color.ParseColor("#7880AA");
+
         /// <summary>
-        /// This initializer reads PrimaryDroidColor, which is declared below it, so static field
+        /// This initializer reads PrimaryDroidColor, which is declared above it, so static field
         /// order matters here.
         /// </summary>
         public static int PrimaryColor { get; set; } = PrimaryDroidColor.ToArgb();
-
-        public static Color PrimaryDroidColor { get; set; } = Color.ParseColor("#7880AA");
 
         public static int AccentColor { get; set; } = Color.ParseColor("#D0B01E").ToArgb();
 

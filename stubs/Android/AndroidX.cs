@@ -62,6 +62,8 @@ namespace AndroidX.DrawerLayout.Widget
 
         public void AddDrawerListener(IDrawerListener listener) => listeners.Add(listener);
 
+        public void RemoveDrawerListener(IDrawerListener listener) => listeners.Remove(listener);
+
         public interface IDrawerListener
         {
             void OnDrawerOpened(Android.Views.View drawerView);
