@@ -25,7 +25,7 @@ namespace Torlelia.Dorlavan.Core
 
         /// <summary>
         /// Copies the stream to a cache file named after the given file name, overwriting any file
-        /// of that name; returns null on any failure.
+        /// of that name, and closes the stream; returns null on any failure.
         /// </summary>
         public static string SaveToTempFile(this BaseViewModel vm, Stream data, string filename)
         {
@@ -38,6 +38,7 @@ namespace Torlelia.Dorlavan.Core
                     data.Seek(0, SeekOrigin.Begin);
                 // Buffers the whole stream in memory before writing, so memory use grows with the
                 // size of the media.
+                using (data)
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
                     data.CopyTo(memoryStream);
@@ -79,7 +80,7 @@ namespace Torlelia.Dorlavan.Core
                 var storagePerm = await HasPermission(new StoragePermission());
                 if (!storagePerm) return null;
 
-                var recentImage = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                using var recentImage = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     PhotoSize = GetPhotoQualityFromSettings()
                 });
@@ -149,7 +150,7 @@ namespace Torlelia.Dorlavan.Core
                 var photoPerm = await HasPermission(new PhotosPermission());
                 if (!photoPerm) return null;
 
-                var photo = await CrossMedia.Current.PickPhotoAsync();
+                using var photo = await CrossMedia.Current.PickPhotoAsync();
                 if (photo != null)
                 {
                     var filename = Path.GetFileName(photo.Path);
@@ -183,7 +184,7 @@ namespace Torlelia.Dorlavan.Core
                     var photoPerm = await HasPermission(new PhotosPermission());
                     if (!photoPerm) return;
 
-                    var video = await CrossMedia.Current.PickVideoAsync();
+                    using var video = await CrossMedia.Current.PickVideoAsync();
                     if (video != null)
                     {
                         var filename = Path.GetFileName(video.Path);
@@ -193,7 +194,7 @@ namespace Torlelia.Dorlavan.Core
                             Path = temppath,
                             MediaType = MediaType.Video,
                             FileName = "Video" + DateTime.Now.ToString("_yyyyMMdd_HHmmss"),
-                            Extension = string.IsNullOrEmpty(filename) ? ".jpg" : Path.GetExtension(filename),
+                            Extension = string.IsNullOrEmpty(filename) ? "" : Path.GetExtension(filename),
                             Patient = patient
                         };
                         await vm.NavigationService.Navigate<AddMediaViewModel, MediaItemStorage>(mediaItemStorage);
@@ -252,7 +253,7 @@ namespace Torlelia.Dorlavan.Core
                     var storagePerm = await HasPermission(new StoragePermission());
                     if (!storagePerm) return;
 
-                    var video = await CrossMedia.Current.TakeVideoAsync(new StoreVideoOptions
+                    using var video = await CrossMedia.Current.TakeVideoAsync(new StoreVideoOptions
                     {
                         DesiredLength = TimeSpan.FromMinutes(8),
                         SaveToAlbum = false,

@@ -229,9 +229,13 @@ namespace Torlelia.Dorlavan.Core
                     }
                 }
             }
+            catch (OperationCanceledException)
+            {
+                // A stopped run keeps the item's status, so a later run resumes it.
+            }
             catch (Exception ex)
             {
-                // Any exception, including cancellation, marks the item Failed.
+                // Any other exception marks the item Failed.
                 Crashes.TrackError(new Exception("Failed to read/upload media", ex));
 
                 MediaItem.Status = MediaUploadStatus.Failed;
