@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using MobileApi;
 using MvvmCross;
 using Plugin.Fingerprint;
@@ -169,6 +170,27 @@ namespace Torlelia.Dorlavan.Tests
             Show(Today.AddMonths(1), () => Holds("4001"));
             Show(Today.AddMonths(2), () => !Holds("4001"));
             Show(Today, () => Holds("4001"));
+
+            // A month whose fetch failed is fetched when it is shown again.
+            Show(Today.AddMonths(2), () => !Holds("4001"));
+            var calls = 0;
+            Answering<ICalendarDataService>.Replace("GetMonthAppointments", args =>
+                Interlocked.Increment(ref calls) == 1 ? Task.FromResult(Result<List<Appointment>>.FailedResult("Geen verbinding")) : null);
+            Show(Today, () => calls == 1 && !calendar.IsRefreshing);
+            Show(new DateTime(Today.Year, Today.Month, Today.Day == 1 ? 2 : 1), () => Holds("4001"));
+
+            // A month still under way when the person's calendar is chosen again is not added to it.
+            var release = new TaskCompletionSource<bool>();
+            Task late = null;
+            Answering<ICalendarDataService>.Replace("GetMonthAppointments", args =>
+                (int?)args[1] == 12 ? late = release.Task.ContinueWith(_ => Result<List<Appointment>>.SuccessResult(new List<Appointment> { new Appointment { Id = "late", StartDate = Today } })) : null);
+            phone.Tap("btnSelectTherapist").Answer("Sanne Meijer");
+            for (var i = 0; i < 50 && late == null; i++) Thread.Sleep(100);
+            phone.Tap("btnSelectTherapist").Answer("Joris van den Berg");
+            release.SetResult(true);
+            late.Wait();
+            Show(Today, () => Holds("4001"));
+            Assert.False(Holds("late"));
         }
 
         [Fact]
@@ -192,6 +214,18 @@ namespace Torlelia.Dorlavan.Tests
             Assert.StartsWith("== EditAppointmentView: Nieuwe Intake", screen);
             Assert.Contains("txtAgenda TextView \"Agenda\"", screen);
             Assert.Contains("? alert: Er is nog geen agenda geselecteerd", phone.Tap("txtPatient").Item("lstPatients", 0).Tap("btnSave").Screen);
+        }
+
+        [Fact]
+        public void APatientsEpisodeIsNotTakenFromThePatientPickedBefore()
+        {
+            // Carla's current episode is closed, and the edit screen lists open episodes only.
+            using var phone = SignedIn(new Dictionary<string, string> { ["ShowActivePatients"] = "false" });
+            phone.Type("SfSchedule", Day(Today.AddDays(5)) + " 10:00").Tap("SfSchedule").Answer("Behandeling");
+            Assert.Contains("txtEpisode TextView \"Lage rug\"", phone.Tap("txtPatient").Item("lstPatients", 1).Screen);
+            var screen = phone.Tap("txtPatient").Item("lstPatients", 0).Screen;
+            Assert.Contains("txtPatient TextView \"Bakker, Carla\"", screen);
+            Assert.Contains("txtEpisode TextView \"Episode\"", screen);
         }
 
         [Fact]

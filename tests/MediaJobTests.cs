@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using MvvmCross;
 using StandIn;
 using Torlelia.Dorlavan.Core;
@@ -56,7 +57,11 @@ namespace Torlelia.Dorlavan.Tests
             Assert.Contains("? file: Camera, photo (Small)", phone.Screen);
             phone.Answer(photo).Tap("btnSave");
             Assert.Contains("? alert: Er is nog geen patiënt geselecteerd", phone.Screen);
-            phone.Answer("OK").Tap("btnPatient").Item("lstPatients", 1);
+            // The episodes that could not be fetched once are fetched when the episode is picked.
+            var calls = 0;
+            Answering<IPatientDataService>.Replace("GetPatientEpisodes", args =>
+                Interlocked.Increment(ref calls) == 1 ? Task.FromResult(Result<List<TreatmentEpisode>>.FailedResult("Geen verbinding")) : null);
+            phone.Answer("OK").Tap("btnPatient").Item("lstPatients", 1).Answer("OK").Tap("btnEpisode").Answer("Knieklachten rechts");
             Assert.Contains("btnEpisode Button \"Knieklachten rechts\"", phone.Screen);
             phone.Type("txtName", " ").Tap("btnSave");
             Assert.Contains("? alert: Er is geen bestandsnaam opgegeven", phone.Screen);
@@ -64,11 +69,13 @@ namespace Torlelia.Dorlavan.Tests
             PhoneHost.WaitFor(device, Listed("knie.jpg", "Toegevoegd"));
             Assert.Equal(File.ReadAllBytes(photo), phone.Api.UploadedFile("2001", "knie.jpg"));
 
-            // From the patient's detail screen a picked file is for that patient.
+            // From the patient's detail screen a picked file is for that patient; one that cannot be read is reported.
             var letter = NewFile(phone.DataFolder, "brief.docx", 3000);
             device.Menu("patientlist");
             PhoneHost.WaitFor(device, "\"Jansen, Bram\"");
-            phone.Item("list", 1).Tap("btnAddMedia").Answer("Bestand kiezen").Answer(letter);
+            phone.Item("list", 1).Tap("btnAddMedia").Answer("Bestand kiezen").Answer(letter + ".weg");
+            Assert.Contains("? alert: Het is niet gelukt om een bestand te selecteren", phone.Screen);
+            phone.Answer("OK").Tap("btnAddMedia").Answer("Bestand kiezen").Answer(letter);
             Assert.Contains("btnPatient Button \"Vries, de, Anna\"", phone.Type("txtName", "brief").Screen);
             phone.Tap("btnSave");
             for (var i = 0; i < 200 && phone.Api.UploadedFile("2001", "brief.docx") == null; i++) Thread.Sleep(100);
@@ -132,6 +139,11 @@ namespace Torlelia.Dorlavan.Tests
             phone.Answer("Openen").Item("list", 0).Answer("Opslaan op toestel");
             Assert.Contains("opened: android.intent.action.VIEW content://nl.torlelia.dorlavan.fileprovider/oefening.mp4 (video/mp4)", Phone.Shown);
             Assert.Equal(File.ReadAllBytes(video), File.ReadAllBytes(Path.Combine(phone.DataFolder, "storage", "Movies", "oefening.mp4")));
+            File.Move(video, video + ".weg");
+            phone.Item("list", 0).Answer("Opslaan op toestel");
+            PhoneHost.WaitFor(device, "? alert: Het is niet gelukt om het bestand op te slaan.");
+            phone.Answer("OK");
+            File.Move(video + ".weg", video);
             phone.Item("list", 0).Answer("Verwijderen");
             PhoneHost.WaitFor(device, "list MvxListView 0 items");
             Assert.False(File.Exists(video));

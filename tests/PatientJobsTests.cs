@@ -104,7 +104,9 @@ namespace Torlelia.Dorlavan.Tests
         public void EditingAJournalSavesItAlsoWhenBackIsAnsweredWithSave()
         {
             using var _ = phone;
-            SignedInAtPatient().Row("Volgende Behandeljournaal");
+            SignedInAtPatient();
+            var shown = detail.List;
+            Row("Volgende Behandeljournaal");
             phone.Item("list", 1);
             phone.Type("txtDescription", "Behandeling knie").Type("txtValue1", "Minder pijn").Type("txtValue2", "Buiging 125")
                 .Type("txtValue3", "Vooruitgang").Type("txtValue4", "Fietsen").Tap("btnSave");
@@ -119,6 +121,10 @@ namespace Torlelia.Dorlavan.Tests
             var journals = Stored(s => s.GetPatientJournals("2001", "3001"));
             Assert.Equal(("Behandeling knie", "Fietsen"), journals.Where(j => j.Id == "5001").Select(j => (j.Description, j.Value4)).Single());
             Assert.Equal("Controle", journals.Single(j => j.Id == "5003").Value4);
+
+            // An entry opened afterwards and left unchanged does not hide the saved edits.
+            phone.Item("list", 0).Back().Back();
+            Assert.NotSame(shown, detail.List);
         }
 
         [Fact]

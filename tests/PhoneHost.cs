@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using MobileApi;
+using MvvmCross;
 using StandIn;
 using Torlelia.Dorlavan.Droid;
 using Xunit;
@@ -66,5 +68,28 @@ namespace Torlelia.Dorlavan.Tests
             Device.Dispose();
             Api.Dispose();
         }
+    }
+
+    /// <summary>
+    /// One of the app's services in the container with one call answered by the test where Answer
+    /// gives a task (a failure, or a held answer), and by the service itself where it gives null.
+    /// </summary>
+    public class Answering<T> : DispatchProxy where T : class
+    {
+        T real;
+        string method;
+        public Func<object[], object> Answer { get; set; }
+
+        public static Answering<T> Replace(string method, Func<object[], object> answer)
+        {
+            var proxy = DispatchProxy.Create<T, Answering<T>>();
+            var answering = (Answering<T>)(object)proxy;
+            (answering.real, answering.method, answering.Answer) = (Mvx.IoCProvider.Resolve<T>(), method, answer);
+            Mvx.IoCProvider.RegisterSingleton<T>(proxy);
+            return answering;
+        }
+
+        protected override object Invoke(MethodInfo called, object[] args) =>
+            (called.Name == method ? Answer(args) : null) ?? called.Invoke(real, args);
     }
 }

@@ -77,6 +77,10 @@ namespace Torlelia.Dorlavan.Tests
             Alert(Alert(phone.Type("txtPassword", "Welkom02").Tap("btnLogin"), "Gebruikersnaam of wachtwoord is onjuist."), "Gebruikersnaam of wachtwoord is onjuist.");
             phone.Type("txtPassword", "Welkom01").Tap("btnLogin");
             Assert.StartsWith("== TermsOfUseView", phone.Screen);
+
+            // A blocked user is told so by the server's message.
+            phone.Tap("btnCancel").Type("txtUsername", "pdekker").Tap("btnNext").Type("txtPassword", "Welkom02").Tap("btnLogin");
+            Alert(Alert(phone, "Het gebruik van de app is uitgeschakeld."), "Gebruikersnaam of wachtwoord is onjuist.");
         }
 
         [Fact]
@@ -97,6 +101,9 @@ namespace Torlelia.Dorlavan.Tests
         public void DemoSignInAfterPointingTheAppAtAnotherServer()
         {
             using var phone = new PhoneHost();
+            // Only a whole web address is taken.
+            phone.LongTap("imgLogo").Answer("1337").Answer("Aanpassen").Answer("mobile-api.elders");
+            Assert.Equal(phone.Api.Address, Settings.ServerEndpoint);
             phone.LongTap("imgLogo").Answer("1337").Answer("Aanpassen");
             Assert.Contains($"? prompt: BaseUrl / Current: '{phone.Api.Address}'", phone.Screen);
             var address = phone.Api.Address.TrimEnd('/');

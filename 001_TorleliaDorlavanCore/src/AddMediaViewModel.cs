@@ -136,12 +136,11 @@ namespace Torlelia.Dorlavan.Core
                 SelectedEpisode = null;
                 return false;
             }
-            // After a failed load, the id is still recorded with a null list, so the same patient
-            // is not fetched again until a different one is chosen.
+            // After a failed load no id is recorded, so the next call fetches again.
             if (SelectedPatient.Id != _loadedTreatmentEpisodedPatientId)
             {
                 _treatmentEpisodes = await HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientEpisodes(SelectedPatient.Id, true));
-                _loadedTreatmentEpisodedPatientId = SelectedPatient.Id;
+                _loadedTreatmentEpisodedPatientId = _treatmentEpisodes != null ? SelectedPatient.Id : null;
             }
 
             if (_treatmentEpisodes != null)
@@ -176,6 +175,11 @@ namespace Torlelia.Dorlavan.Core
                 return new MvxAsyncCommand(async () =>
                 {
                     var selectedPatient = await NavigationService.Navigate<SelectPatientViewModel, Patient>();
+                    // Backing out of the picker keeps the patient and episode chosen before.
+                    if (selectedPatient == null)
+                    {
+                        return;
+                    }
                     SelectedPatient = selectedPatient;
                     // The episode is reset before loading, so an episode belonging to the previous
                     // patient never stays selected.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -20,8 +21,8 @@ namespace Torlelia.Dorlavan.Core
 
             var appointmentTypeKinds = await vm.HandleResult(generalDataService.GetAllowedAppointmentTypeKinds(), true);
 
-            // Null when the kinds could not be fetched.
-            var options = appointmentTypeKinds?.Select(a => a.Name).ToList();
+            // Empty when the kinds could not be fetched, so only the repeat shortcut can be offered.
+            var options = appointmentTypeKinds?.Select(a => a.Name).ToList() ?? new List<string>();
             var rescheduleOption = string.Empty;
             var appointmentFromJustNow = await vm.HandleResult(calendarDataService.GetAppointmentFromJustNow(calendar?.PersonIID), true);
             // The repeat shortcut is offered only for a treatment, only when the target date is

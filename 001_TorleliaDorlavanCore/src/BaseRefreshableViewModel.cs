@@ -16,8 +16,8 @@ namespace Torlelia.Dorlavan.Core
         public MvxAsyncCommand RefreshCommand =>
             new MvxAsyncCommand(async () =>
             {
-                // Failures from the refresh body are swallowed here, so the spinner always stops
-                // and no exception reaches the view.
+                // Failures from the refresh body are shown and reported here, so the spinner always
+                // stops and no exception reaches the view.
                 try
                 {
                     IsRefreshing = true;
@@ -25,8 +25,9 @@ namespace Torlelia.Dorlavan.Core
 
                     await RefreshCommandImplementation();
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    await HandleResult(Result.FailedResult(exc.Message, exc));
                 }
                 finally
                 {

@@ -159,15 +159,17 @@ namespace Torlelia.Dorlavan.Core
         /// <summary>
         /// This method runs the code on the main thread (or a background task) and sends errors to the UI + App Center
         /// </summary>
-        public async Task TryAsync(Action action, string unsuccesfulMessage = null, bool onUIThread = true)
+        public async Task TryAsync(Func<Task> action, string unsuccesfulMessage = null, bool onUIThread = true)
         {
             try
             {
                 if (onUIThread)
                 {
-                    // On the UI thread the action is only dispatched, so exceptions it throws
-                    // later are not caught here.
-                    InvokeOnMainThread(action);
+                    // The action is started on the UI thread and awaited, so what it throws, also
+                    // after an await, is caught here.
+                    var started = new TaskCompletionSource<Task>();
+                    InvokeOnMainThread(() => started.SetResult(action()));
+                    await await started.Task;
                 }
                 else
                 {
@@ -229,9 +231,8 @@ namespace Torlelia.Dorlavan.Core
             {
                 try
                 {
-                    // An API error body that parses as a Result stops all further handling; it is
-                    // shown again only for status 500, prefixed with the caller's message and the
-                    // status code.
+                    // An API error body that parses as a Result is shown in place of this one; for
+                    // status 500 it is prefixed with the caller's message and the status code.
                     var errorResult = JsonConvert.DeserializeObject<Result>(apiException.Content);
 
                     if (errorResult != null)
@@ -239,6 +240,10 @@ namespace Torlelia.Dorlavan.Core
                         if (apiException.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
                             await ShowError(errorResult, null, $"{(!string.IsNullOrWhiteSpace(unsuccesfulMessage) ? $"{unsuccesfulMessage}\n" : string.Empty)}({apiException.StatusCode.ToString()}):\n");
+                        }
+                        else
+                        {
+                            await ShowError(errorResult, unsuccesfulMessage);
                         }
                         return;
                     }
@@ -308,8 +313,8 @@ namespace Torlelia.Dorlavan.Core
         #region LogOut
 
         MvxSubscriptionToken logOut_Token;
-        MvxViewModel _activeViewModel;
-        MvxViewModel _activeLogOutHandlerViewModel;
+        static MvxViewModel _activeViewModel;
+        static MvxViewModel _activeLogOutHandlerViewModel;
         bool _viewMustClose;
 
         protected virtual bool ShouldRegisterForLogOutMessages => true;
@@ -420,7 +425,7 @@ namespace Torlelia.Dorlavan.Core
         bool IsActiveLogOutHandlerViewModel => this == _activeLogOutHandlerViewModel;
 
         /// <summary>
-        /// These fields are per instance, so each view model only ever records itself.
+        /// These fields are shared, so they name the view model shown last.
         /// </summary>
         protected void SetActiveViewModel()
         {

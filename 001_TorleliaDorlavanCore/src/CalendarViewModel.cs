@@ -33,6 +33,8 @@ namespace Torlelia.Dorlavan.Core
         object _queueLock = new object();
         List<DateMonth> _loadedDateMonths = new List<DateMonth>();
         List<DateMonth> _loadingDateMonths = new List<DateMonth>();
+        // Counts the clears, so a month fetched before the last one is not added.
+        int _clearCount;
 
         List<DateTime> _previousVisibleDates;
 
@@ -90,9 +92,11 @@ namespace Torlelia.Dorlavan.Core
             while (_dateTaskQueue.Count > 0)
             {
                 LoadDatesTask task = null;
+                var clearCount = 0;
 
                 lock (_queueLock)
                 {
+                    clearCount = _clearCount;
                     // A month is marked as loading inside the lock before the await, so
                     // DateMonthIsLoaded rejects duplicate requests for it while the fetch is in
                     // flight.
@@ -107,6 +111,14 @@ namespace Torlelia.Dorlavan.Core
                     if (task.Load)
                     {
                         var result = await Mvx.IoCProvider.Resolve<ICalendarDataService>().GetMonthAppointments(date.AsDateTime, SelectedCalendar?.PersonIID);
+                        lock (_queueLock)
+                        {
+                            // A failed month is no longer loading, so a later request fetches it
+                            // again; a month fetched before a clear (e.g. of another person's
+                            // calendar) is dropped.
+                            if (clearCount == _clearCount)
+                                _loadingDateMonths.Remove(task.Date);
+                        }
                         if (result.Success)
                         {
                             lock (_queueLock)
@@ -116,12 +128,12 @@ namespace Torlelia.Dorlavan.Core
                                 // neighbouring month.
                                 var appointmentList = result.Data.Where(m => m.StartDate.Month == date.Month).ToList();
 
-                                _loadedAppointments.AddRange(appointmentList);
-                                // On a failed result the month stays in _loadingDateMonths, so
-                                // later requests for it are skipped until the data is cleared.
-                                _loadingDateMonths.Remove(task.Date);
-                                _loadedDateMonths.Add(date);
-                                Appointments.ReplaceWith(_loadedAppointments);
+                                if (clearCount == _clearCount)
+                                {
+                                    _loadedAppointments.AddRange(appointmentList);
+                                    _loadedDateMonths.Add(date);
+                                    Appointments.ReplaceWith(_loadedAppointments);
+                                }
                             }
                         }
                     }
@@ -146,8 +158,8 @@ namespace Torlelia.Dorlavan.Core
         }
 
         /// <summary>
-        /// Does not touch _loadingDateMonths or the queue; months already in flight still add their
-        /// appointments after a clear.
+        /// Does not touch the queue; months already in flight are dropped when they arrive and may
+        /// be asked for again.
         /// </summary>
         void ClearAllAppointmentData()
         {
@@ -155,6 +167,8 @@ namespace Torlelia.Dorlavan.Core
             {
                 _loadedAppointments.Clear();
                 _loadedDateMonths.Clear();
+                _loadingDateMonths.Clear();
+                _clearCount++;
                 Appointments.Clear();
             }
         }
@@ -268,10 +282,11 @@ namespace Torlelia.Dorlavan.Core
         bool DateMonthIsLoaded(DateMonth date)
         {
             // A month counts as present if queued for loading, already loaded, or currently being
-            // fetched.
-            return _dateTaskQueue.Any(d => d.Load && d.Date.Equals(date)) ||
-                _loadedDateMonths.Any(d => d.Equals(date)) ||
-                _loadingDateMonths.Any(d => d.Equals(date));
+            // fetched; the lists are read under the lock that guards their changes.
+            lock (_queueLock)
+                return _dateTaskQueue.Any(d => d.Load && d.Date.Equals(date)) ||
+                    _loadedDateMonths.Any(d => d.Equals(date)) ||
+                    _loadingDateMonths.Any(d => d.Equals(date));
         }
 
         public List<Appointment> GetViewAppointments(DateTime selectedDate, SchedulerView schedulerView)

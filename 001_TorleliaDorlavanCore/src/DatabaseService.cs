@@ -20,18 +20,21 @@ namespace Torlelia.Dorlavan.Core
         public Func<string, string> GetDbPath { get; set; }
 
         /// <summary>
-        /// Opens the database lazily on first use; until GetDbPath is set the filename is just
-        /// "filename=" with no path.
+        /// Opens the database lazily on first use, once, also when upload tasks start together;
+        /// until GetDbPath is set the filename is just "filename=" with no path.
         /// </summary>
         private void InitDatabase()
         {
-            if (_db == null)
+            lock (_mediaCollectionLock)
             {
-                _db = new LiteDatabase("filename=" + GetDbPath?.Invoke("dorlavan.db"));
-                // Dates are returned as UTC rather than converted to local time.
-                _db.UtcDate = true;
+                if (_db == null)
+                {
+                    _db = new LiteDatabase("filename=" + GetDbPath?.Invoke("dorlavan.db"));
+                    // Dates are returned as UTC rather than converted to local time.
+                    _db.UtcDate = true;
 
-                InitTables(_db);
+                    InitTables(_db);
+                }
             }
         }
 

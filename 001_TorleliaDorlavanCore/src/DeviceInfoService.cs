@@ -38,9 +38,9 @@ namespace Torlelia.Dorlavan.Core
 
         public async Task<Result<DeviceInfo>> GetCurrentDeviceInfo()
         {
-            // The id is still empty here, so the lookup below uses the new id that DeviceId just
-            // created.
-            if (string.IsNullOrEmpty(Settings.DeviceId))
+            // Until a record is held, the lookup runs here, so a record the server does not know
+            // yet is registered on any call, also after a failed lookup or save.
+            if (_cachedDeviceInfo == null)
             {
                 Result<DeviceInfo> info = await MvvmCross.Mvx.Resolve<IGeneralDataService>().GetDeviceInfo(DeviceId);
                 // Error code 1003 from the lookup starts registration of a new record; any other
@@ -62,7 +62,7 @@ namespace Torlelia.Dorlavan.Core
 
                     _cachedDeviceInfo = newDevice;
                 }
-                else
+                else if (!info.Success)
                     return info;
             }
 

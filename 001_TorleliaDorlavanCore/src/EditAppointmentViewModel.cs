@@ -220,8 +220,14 @@ namespace Torlelia.Dorlavan.Core {
               async () => {
 
                   var patient = await NavigationService.Navigate<SelectPatientViewModel, Patient>();
+                  // Backing out of the picker keeps the patient and episode chosen before.
+                  if(patient == null) {
+                      return;
+                  }
 
                   SelectedPatient = patient;
+                  // The previous patient's episode never stays selected.
+                  SelectedEpisode = null;
 
                   //Select first episode
                   await LoadEpisodesIfNeeded(SelectEpisodeMode.SelectFirstEpisode);
@@ -259,11 +265,11 @@ namespace Torlelia.Dorlavan.Core {
                 return false;
             }
 
-            // Switching patient forces a reload; a failed load leaves the Id recorded, so the same
-            // patient is not retried until another is chosen.
+            // Switching patient forces a reload; after a failed load no Id is recorded, so the
+            // next call tries again.
             if(SelectedPatient.Id != _loadedTreatmentEpisodedPatientId) {
                 _treatmentEpisodes = await HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientEpisodes(SelectedPatient.Id));
-                _loadedTreatmentEpisodedPatientId = SelectedPatient.Id;
+                _loadedTreatmentEpisodedPatientId = _treatmentEpisodes != null ? SelectedPatient.Id : null;
             }
 
             if(_treatmentEpisodes != null) {

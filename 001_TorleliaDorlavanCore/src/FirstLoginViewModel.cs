@@ -127,7 +127,8 @@ namespace Torlelia.Dorlavan.Core {
                         break;
                     case "Aanpassen":
                         var res2 = await UserDialogs.Instance.PromptAsync($"BaseUrl\nCurrent: '{Settings.ServerEndpoint}'");
-                        if(res2.Ok)
+                        // Only a whole http or https address is taken; anything else keeps the current one.
+                        if(res2.Ok && Uri.TryCreate(res2.Value, UriKind.Absolute, out var baseUrl) && (baseUrl.Scheme == Uri.UriSchemeHttps || baseUrl.Scheme == Uri.UriSchemeHttp))
                         {
                             Settings.ServerEndpoint = res2.Value;
                         }

@@ -3,6 +3,7 @@ using MvvmCross;
 using MvvmCross.Plugin.File;
 using MvvmCross.Plugin.Messenger;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -44,8 +45,9 @@ namespace Torlelia.Dorlavan.Core
         readonly TimeSpan _mediaItemLifeTime = TimeSpan.FromMinutes(60);
         CancellationTokenSource _cancelTokenSource = new CancellationTokenSource();
 
-        // UploadTasks per storage id
-        Dictionary<Guid, UploadTask> _uploadTasks = new Dictionary<Guid, UploadTask>();
+        // UploadTasks per storage id; the scheduling loop, deletes and re-uploads use it from
+        // different threads.
+        ConcurrentDictionary<Guid, UploadTask> _uploadTasks = new ConcurrentDictionary<Guid, UploadTask>();
         Task _schedulingTask;
 
         /// <summary>
@@ -171,11 +173,12 @@ namespace Torlelia.Dorlavan.Core
                 {
                     _cancelTokenSource.Cancel();
                     await _schedulingTask;
-                    _uploadTasks.Clear();
                 } catch (Exception)
                 {
 
                 }
+                // Awaiting the cancelled loop throws, so the tasks are let go after the catch.
+                _uploadTasks.Clear();
             }
         }
 
@@ -221,7 +224,7 @@ namespace Torlelia.Dorlavan.Core
                 // item that is back in a to-do status be picked up again.
                 foreach (var t in _uploadTasks.Where(t => t.Value.Completed).ToList())
                 {
-                    _uploadTasks.Remove(t.Key);
+                    _uploadTasks.TryRemove(t.Key, out _);
                 }
                 if (_uploadTasks.Count < MAX_UPLOAD_TASKS)
                 {
@@ -230,7 +233,7 @@ namespace Torlelia.Dorlavan.Core
                     {
                         var task = new UploadTask(newItem, Db, patientDataService);
                         task.Start(_cancelTokenSource.Token);
-                        _uploadTasks.Add(newItem.StorageId, task);
+                        _uploadTasks.TryAdd(newItem.StorageId, task);
                     }
                 }
 
@@ -280,6 +283,10 @@ namespace Torlelia.Dorlavan.Core
                     try
                     {
                         Mvx.IoCProvider.Resolve<IMvxFileStore>().DeleteFile(item.Path);
+                        if (item.HasThumbnail)
+                        {
+                            Mvx.IoCProvider.Resolve<IMvxFileStore>().DeleteFile(item.ThumbnailPath);
+                        }
                     }
                     catch (IOException) { }
                     Db.DeleteMediaItem(item.StorageId);

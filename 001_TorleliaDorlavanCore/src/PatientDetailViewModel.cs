@@ -666,12 +666,13 @@ namespace Torlelia.Dorlavan.Core
                         LoadNextTask());
                     await BuildResultList();
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    // Shown and reported; the flag stays set, so the next show tries again.
+                    await HandleResult(Result.FailedResult(exc.Message, exc));
+                    return;
                 }
             }
-            // The flag is cleared even when a load threw, so a failed refresh is not retried on
-            // the next show unless a command sets it again.
             shouldRefresh = false;
         }
 

@@ -25,6 +25,7 @@ namespace Torlelia.Dorlavan.Core
 		}
 
 		private bool _changedSomething = false;
+		private bool _editing;
 		public PatientJournalsViewModel()
 		{
 			Title = "Behandeljournaal";
@@ -62,11 +63,14 @@ namespace Torlelia.Dorlavan.Core
 				return;
 			}
 
-			// The flag is overwritten, not combined, so an edit followed by an unchanged edit
-			// reports false to the caller.
-			_changedSomething = await NavigationService.Navigate<EditPatientJournalViewModel, Journal, bool>(journal);
-			if (_changedSomething)
+			// The flag is only ever set, so an edit followed by an unchanged edit still reports
+			// true to the caller.
+			_editing = true;
+			var changed = await NavigationService.Navigate<EditPatientJournalViewModel, Journal, bool>(journal);
+			_editing = false;
+			if (changed)
 			{
+				_changedSomething = true;
 				RefreshCommand.Execute();
 			}
 		});
@@ -77,7 +81,9 @@ namespace Torlelia.Dorlavan.Core
 		{
 			base.ViewDisappearing();
 
-			CloseCompletionSource.TrySetResult(_changedSomething);
+			// The editor covers this screen without closing it, so the result waits until then.
+			if (!_editing)
+				CloseCompletionSource.TrySetResult(_changedSomething);
 		}
 
 		public override async Task RefreshCommandImplementation()

@@ -50,7 +50,8 @@ namespace Torlelia.Dorlavan.Core
                 if (string.IsNullOrEmpty(Settings.ActivityTimeStamp) ||
                     !DateTime.TryParse(Settings.ActivityTimeStamp, out lastactivity))
                 {
-                    Settings.ActivityTimeStamp = DateTime.Now.ToString("O");
+                    lastactivity = DateTime.Now;
+                    Settings.ActivityTimeStamp = lastactivity.ToString("O");
                 }
 
                 return lastactivity;
@@ -69,9 +70,10 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public void Start()
         {
-            if (logOutTimerTask == null || logOutTimerTask.Status != TaskStatus.Running)
+            // A loop that was stopped but still waits out its delay goes on.
+            _stopActivityTimer = false;
+            if (logOutTimerTask == null || logOutTimerTask.IsCompleted)
             {
-                _stopActivityTimer = false;
                 logOutTimerTask = Task.Run(async () =>
                 {
                     var logOut = false;
