@@ -113,23 +113,19 @@ namespace Torlelia.Dorlavan.Core
                         var result = await Mvx.IoCProvider.Resolve<ICalendarDataService>().GetMonthAppointments(date.AsDateTime, SelectedCalendar?.PersonIID);
                         lock (_queueLock)
                         {
-                            // A failed month is no longer loading, so a later request fetches it
-                            // again; a month fetched before a clear (e.g. of another person's
-                            // calendar) is dropped.
+                            // A month fetched before a clear (e.g. of another person's calendar)
+                            // is dropped; a failed month is no longer loading, so a later request
+                            // fetches it again.
                             if (clearCount == _clearCount)
-                                _loadingDateMonths.Remove(task.Date);
-                        }
-                        if (result.Success)
-                        {
-                            lock (_queueLock)
                             {
-                                // Only appointments whose start month matches are kept, so overlap
-                                // from the service cannot duplicate items already held for a
-                                // neighbouring month.
-                                var appointmentList = result.Data.Where(m => m.StartDate.Month == date.Month).ToList();
-
-                                if (clearCount == _clearCount)
+                                _loadingDateMonths.Remove(task.Date);
+                                if (result.Success)
                                 {
+                                    // Only appointments whose start month matches are kept, so
+                                    // overlap from the service cannot duplicate items already held
+                                    // for a neighbouring month.
+                                    var appointmentList = result.Data.Where(m => m.StartDate.Month == date.Month).ToList();
+
                                     _loadedAppointments.AddRange(appointmentList);
                                     _loadedDateMonths.Add(date);
                                     Appointments.ReplaceWith(_loadedAppointments);
