@@ -71,25 +71,24 @@ namespace Torlelia.Dorlavan.Tests
     }
 
     /// <summary>
-    /// One of the app's services in the container with one call answered by the test where Answer
+    /// One of the app's services in the container with one call answered by the test where answer
     /// gives a task (a failure, or a held answer), and by the service itself where it gives null.
     /// </summary>
     public class Answering<T> : DispatchProxy where T : class
     {
         T real;
         string method;
-        public Func<object[], object> Answer { get; set; }
+        Func<object[], object> answer;
 
-        public static Answering<T> Replace(string method, Func<object[], object> answer)
+        public static void Replace(string method, Func<object[], object> answer)
         {
             var proxy = DispatchProxy.Create<T, Answering<T>>();
             var answering = (Answering<T>)(object)proxy;
-            (answering.real, answering.method, answering.Answer) = (Mvx.IoCProvider.Resolve<T>(), method, answer);
+            (answering.real, answering.method, answering.answer) = (Mvx.IoCProvider.Resolve<T>(), method, answer);
             Mvx.IoCProvider.RegisterSingleton<T>(proxy);
-            return answering;
         }
 
         protected override object Invoke(MethodInfo called, object[] args) =>
-            (called.Name == method ? Answer(args) : null) ?? called.Invoke(real, args);
+            (called.Name == method ? answer(args) : null) ?? called.Invoke(real, args);
     }
 }
