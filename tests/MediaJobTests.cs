@@ -122,7 +122,7 @@ namespace Torlelia.Dorlavan.Tests
         {
             using var phone = new PhoneHost();
             var video = NewFile(phone.DataFolder, "oefening.mp4", 70000);
-            Mvx.Resolve<IDatabaseService>().UpserMediaItem(new MediaItemStorage
+            Mvx.Resolve<IDatabaseService>().UpsertMediaItem(new MediaItemStorage
             {
                 Path = video, FileName = "oefening", Extension = ".mp4", MediaType = MediaType.Video,
                 Patient = new Patient { Id = "2001", DisplayName = "Vries, de, Anna" }, Status = MediaUploadStatus.Failed
@@ -178,8 +178,8 @@ namespace Torlelia.Dorlavan.Tests
             Assert.True(data.AnnounceMediaUpload("2001", pending.MediaId, new FileAnnouncement { FileName = "rug.jpg", Length = 150000 }).Result.Success);
             Assert.True(data.UploadMedia("2001", pending.MediaId, 0, File.ReadAllBytes(photo).Take(65536).ToArray()).Result.Success);
             var db = Mvx.Resolve<IDatabaseService>();
-            db.UpserMediaItem(pending);
-            db.UpserMediaItem(new MediaItemStorage { FileName = "oud", Extension = ".jpg", Patient = anna, Status = MediaUploadStatus.Uploaded, TimeStamp = DateTime.UtcNow.AddHours(-2) });
+            db.UpsertMediaItem(pending);
+            db.UpsertMediaItem(new MediaItemStorage { FileName = "oud", Extension = ".jpg", Patient = anna, Status = MediaUploadStatus.Uploaded, TimeStamp = DateTime.UtcNow.AddHours(-2) });
             phone.Device.Dispose();
             Core.Helpers.Settings.AccessToken = null;
 

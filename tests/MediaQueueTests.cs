@@ -111,7 +111,7 @@ namespace Torlelia.Dorlavan.Tests
             Guid Item(MediaUploadStatus status, int minutesOld)
             {
                 var item = new MediaItemStorage { Status = status, TimeStamp = DateTime.UtcNow.AddMinutes(-minutesOld) };
-                db.UpserMediaItem(item);
+                db.UpsertMediaItem(item);
                 return item.StorageId;
             }
             Item(MediaUploadStatus.Uploaded, 61);

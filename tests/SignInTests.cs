@@ -255,7 +255,7 @@ namespace Torlelia.Dorlavan.Tests
         {
             using var phone = new PhoneHost();
             ToMain(phone);
-            Mvx.IoCProvider.Resolve<IDatabaseService>().UpserMediaItem(new MediaItemStorage { Status = MediaUploadStatus.Idle, Patient = new Patient { Id = "2001" } });
+            Mvx.IoCProvider.Resolve<IDatabaseService>().UpsertMediaItem(new MediaItemStorage { Status = MediaUploadStatus.Idle, Patient = new Patient { Id = "2001" } });
             phone.Menu("logoff");
             PhoneHost.WaitFor(phone.Device, "? confirm: Er is nog 1 item dat geüpload moet worden. Wilt u toch uitloggen?");
             phone.Answer("Nee");

@@ -35,7 +35,7 @@ namespace Torlelia.Dorlavan.Core
             _media = Argument;
         }
 
-        private string _loadedTreatmentEpisodedPatientId = null;
+        private string _loadedTreatmentEpisodesPatientId = null;
         private List<TreatmentEpisode> _treatmentEpisodes;
 
         public Patient SelectedPatient
@@ -137,10 +137,10 @@ namespace Torlelia.Dorlavan.Core
                 return false;
             }
             // After a failed load no id is recorded, so the next call fetches again.
-            if (SelectedPatient.Id != _loadedTreatmentEpisodedPatientId)
+            if (SelectedPatient.Id != _loadedTreatmentEpisodesPatientId)
             {
                 _treatmentEpisodes = await HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientEpisodes(SelectedPatient.Id, true));
-                _loadedTreatmentEpisodedPatientId = _treatmentEpisodes != null ? SelectedPatient.Id : null;
+                _loadedTreatmentEpisodesPatientId = _treatmentEpisodes != null ? SelectedPatient.Id : null;
             }
 
             if (_treatmentEpisodes != null)

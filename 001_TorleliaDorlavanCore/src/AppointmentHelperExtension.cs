@@ -144,32 +144,32 @@ namespace Torlelia.Dorlavan.Core
                 return;
             }
 
-            var restult = await UserDialogs.Instance.ActionSheetAsync(appointment.TitleString, "Annuleren", null, null, options.ToArray());
+            var result = await UserDialogs.Instance.ActionSheetAsync(appointment.TitleString, "Annuleren", null, null, options.ToArray());
 
-            if (restult == option_view_patient)
+            if (result == option_view_patient)
             {
                 // Loads full patient details before navigating; on failure HandleResult yields
                 // null and nothing opens.
-                var testpatient = await vm.HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientDetail(appointment.Patient.Id), true);
-                if (testpatient != null)
+                var patientDetail = await vm.HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientDetail(appointment.Patient.Id), true);
+                if (patientDetail != null)
                 {
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Event_Calendar_ShowPatient");
-                    await vm.NavigationService.Navigate<PatientDetailViewModel, Patient>(testpatient);
+                    await vm.NavigationService.Navigate<PatientDetailViewModel, Patient>(patientDetail);
                 }
             }
 
-            if (restult == option_edit_appointment)
+            if (result == option_edit_appointment)
             {
                 executeBeforeShowEditView?.Invoke();
                 await vm.NavigationService.Navigate<EditAppointmentViewModel, EditAppointmentConfig>(new EditAppointmentConfig(appointment));
             }
 
-            if (restult == option_edit_journal)
+            if (result == option_edit_journal)
             {
-                var testjournals = await vm.HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientJournals(appointment.Patient.Id,appointment.EpisodeId), true);
+                var journals = await vm.HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientJournals(appointment.Patient.Id,appointment.EpisodeId), true);
                 // The appointment's journal is found in the patient's journals for its episode; a
                 // missing match shows an error alert.
-                var journal = testjournals?.FirstOrDefault(j => j.Id == appointment.JournalId);
+                var journal = journals?.FirstOrDefault(j => j.Id == appointment.JournalId);
                 if (journal != null)
                 {
                     Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Event_Calendar_EditJournal");

@@ -5,7 +5,7 @@ namespace Torlelia.Dorlavan.Core
 {
     public class ArgumentStoreService : IArgumentStoreService
     {
-        private Dictionary<string, object> _interalStore = new Dictionary<string, object>();
+        private Dictionary<string, object> _internalStore = new Dictionary<string, object>();
 
         /// <summary>
         /// Returns the value once and removes it; an unknown key gives default(T). A stored value
@@ -13,10 +13,10 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public T GetArgumentAndForget<T>(string key)
         {
-            if (_interalStore.ContainsKey(key))
+            if (_internalStore.ContainsKey(key))
             {
-                T output = (T)_interalStore[key];
-                _interalStore.Remove(key);
+                T output = (T)_internalStore[key];
+                _internalStore.Remove(key);
                 return output;
             }
             return default;
@@ -25,7 +25,7 @@ namespace Torlelia.Dorlavan.Core
         public string StoreArgument<T>(T argument)
         {
             var key = Guid.NewGuid().ToString();
-            _interalStore[key] = argument;
+            _internalStore[key] = argument;
             return key;
         }
 
@@ -34,7 +34,7 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public string StoreArgument<T>(T argument, string key)
         {
-            _interalStore[key] = argument;
+            _internalStore[key] = argument;
             return key;
         }
     }

@@ -23,15 +23,15 @@ namespace Torlelia.Dorlavan.Core
         /// Forwards to the shared service, which applies common error handling and the optional
         /// success callback.
         /// </summary>
-        public Task<Result<T>> TryAsync<T>(Func<Task<Result<T>>> func, string unsuccesfulMessage = null,
+        public Task<Result<T>> TryAsync<T>(Func<Task<Result<T>>> func, string unsuccessfulMessage = null,
             Action<Result<T>> doSomethingOnSuccess = null)
         {
-            return _dataService.TryAsync<T>(func, unsuccesfulMessage, doSomethingOnSuccess);
+            return _dataService.TryAsync<T>(func, unsuccessfulMessage, doSomethingOnSuccess);
         }
 
-        public Task<Result> TryAsync(Func<Task<Result>> func, string unsuccesfulMessage = null)
+        public Task<Result> TryAsync(Func<Task<Result>> func, string unsuccessfulMessage = null)
         {
-            return _dataService.TryAsync(func, unsuccesfulMessage);
+            return _dataService.TryAsync(func, unsuccessfulMessage);
         }
     }
 }

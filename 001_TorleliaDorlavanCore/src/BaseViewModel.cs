@@ -67,7 +67,7 @@ namespace Torlelia.Dorlavan.Core
         /// The loader is hidden in finally even when the task throws; the exception still
         /// propagates to the caller.
         /// </summary>
-        public async Task<bool> HandleResult(Task<Result> runningTask, bool showLoading = true, string unsuccesfulMessage = null)
+        public async Task<bool> HandleResult(Task<Result> runningTask, bool showLoading = true, string unsuccessfulMessage = null)
         {
 
             if (showLoading)
@@ -78,7 +78,7 @@ namespace Torlelia.Dorlavan.Core
             try
             {
                 var result = await runningTask;
-                return await HandleResult(result, unsuccesfulMessage);
+                return await HandleResult(result, unsuccessfulMessage);
             }
             finally
             {
@@ -89,7 +89,7 @@ namespace Torlelia.Dorlavan.Core
             }
         }
      
-        public async Task<T> HandleResult<T>(Task<Result<T>> runningTask, bool showLoading = true, string unsuccesfulMessage = null)
+        public async Task<T> HandleResult<T>(Task<Result<T>> runningTask, bool showLoading = true, string unsuccessfulMessage = null)
         {
 
             if (showLoading)
@@ -101,7 +101,7 @@ namespace Torlelia.Dorlavan.Core
             {
                 var result = await runningTask;
 
-                return await HandleResult<T>(result, unsuccesfulMessage);
+                return await HandleResult<T>(result, unsuccessfulMessage);
             }
             finally
             {
@@ -112,7 +112,7 @@ namespace Torlelia.Dorlavan.Core
             }
         }
 
-        public async Task<bool> HandleResult(Result result, string unsuccesfulMessage = null)
+        public async Task<bool> HandleResult(Result result, string unsuccessfulMessage = null)
         {
             if (result != null)
             {
@@ -124,7 +124,7 @@ namespace Torlelia.Dorlavan.Core
                     //Sometimes (maybe presenting modal) an error hides the loader afterwards, this extra delay fixes this issue, maybe this is not appropiate and another solution must be found       
                     await Task.Delay(100);
 
-                    await ShowError(result, unsuccesfulMessage);
+                    await ShowError(result, unsuccessfulMessage);
                 }
 
                 return result.Success;
@@ -132,7 +132,7 @@ namespace Torlelia.Dorlavan.Core
 
             return false;
         }
-        public async Task<T> HandleResult<T>(Result<T> result, string unsuccesfulMessage = null)
+        public async Task<T> HandleResult<T>(Result<T> result, string unsuccessfulMessage = null)
         {
             if (result != null)
             {
@@ -143,7 +143,7 @@ namespace Torlelia.Dorlavan.Core
                     //Sometimes (maybe presenting modal) an error hides the loader afterwards, this extra delay fixes this issue, maybe this is not appropiate and another solution must be found       
                     await Task.Delay(100);
 
-                    await ShowError(result, unsuccesfulMessage);
+                    await ShowError(result, unsuccessfulMessage);
                 }
                 else
                 {
@@ -159,7 +159,7 @@ namespace Torlelia.Dorlavan.Core
         /// <summary>
         /// This method runs the code on the main thread (or a background task) and sends errors to the UI + App Center
         /// </summary>
-        public async Task TryAsync(Func<Task> action, string unsuccesfulMessage = null, bool onUIThread = true)
+        public async Task TryAsync(Func<Task> action, string unsuccessfulMessage = null, bool onUIThread = true)
         {
             try
             {
@@ -178,11 +178,11 @@ namespace Torlelia.Dorlavan.Core
             }
             catch (Exception exc)
             {
-                await HandleResult(Result.FailedResult(exc.Message, exc), unsuccesfulMessage);
+                await HandleResult(Result.FailedResult(exc.Message, exc), unsuccessfulMessage);
             }
         }
 
-        public async Task<T> GetAsync<T>(Func<Task<T>> func, string unsuccesfulMessage = null)
+        public async Task<T> GetAsync<T>(Func<Task<T>> func, string unsuccessfulMessage = null)
         {
             try
             {
@@ -192,13 +192,13 @@ namespace Torlelia.Dorlavan.Core
             }
             catch (Exception exc)
             {
-                await HandleResult(Result.FailedResult(exc.Message, exc), unsuccesfulMessage);
+                await HandleResult(Result.FailedResult(exc.Message, exc), unsuccessfulMessage);
 
                 return default(T);
             }
         }
 
-        protected static async Task ShowError(Result result, string unsuccesfulMessage = null, string topLevelMessage = null)
+        protected static async Task ShowError(Result result, string unsuccessfulMessage = null, string topLevelMessage = null)
         {
             bool sendError = true;
 
@@ -239,11 +239,11 @@ namespace Torlelia.Dorlavan.Core
                     {
                         if (apiException.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
-                            await ShowError(errorResult, null, $"{(!string.IsNullOrWhiteSpace(unsuccesfulMessage) ? $"{unsuccesfulMessage}\n" : string.Empty)}({apiException.StatusCode.ToString()}):\n");
+                            await ShowError(errorResult, null, $"{(!string.IsNullOrWhiteSpace(unsuccessfulMessage) ? $"{unsuccessfulMessage}\n" : string.Empty)}({apiException.StatusCode.ToString()}):\n");
                         }
                         else
                         {
-                            await ShowError(errorResult, unsuccesfulMessage);
+                            await ShowError(errorResult, unsuccessfulMessage);
                         }
                         return;
                     }
@@ -279,7 +279,7 @@ namespace Torlelia.Dorlavan.Core
                 Crashes.TrackError(result.Exception);
             }
             // A caller-supplied message takes precedence over the result's own message.
-            await UserDialogs.Instance.AlertAsync(message: unsuccesfulMessage ?? result.Message);
+            await UserDialogs.Instance.AlertAsync(message: unsuccessfulMessage ?? result.Message);
         }
 
         private static async Task<bool> HandleDefaultErrorResults(Result result)
@@ -326,13 +326,13 @@ namespace Torlelia.Dorlavan.Core
         /// Root view models navigate to a login screen; others unsubscribe, mark themselves for
         /// closing and close at once only if they are the active logout handler.
         /// </summary>
-        protected virtual void OnLogOutMessageRecieved(LogOutMessage message)
+        protected virtual void OnLogOutMessageReceived(LogOutMessage message)
         {
             if (UseDefaultLogOutMessageHandler)
             {
                 if (IsRootViewModel)
                 {
-                    RootOnLogOutMessageRecieved(message);
+                    RootOnLogOutMessageReceived(message);
                 }
                 else
                 {
@@ -390,7 +390,7 @@ namespace Torlelia.Dorlavan.Core
 
             // Every shown non-closing view counts as user activity and resets the inactivity
             // timeout.
-            TimeOutHelper.Instance.ReportActiviy();
+            TimeOutHelper.Instance.ReportActivity();
         }
 
         public virtual void ExtendedOnViewShow()
@@ -408,7 +408,7 @@ namespace Torlelia.Dorlavan.Core
         /// <summary>
         /// Other logout types only stop the timer without navigating.
         /// </summary>
-        protected void RootOnLogOutMessageRecieved(LogOutMessage message)
+        protected void RootOnLogOutMessageReceived(LogOutMessage message)
         {
             TimeOutHelper.Instance.Stop();
             if (message.LogOutType == LogOutMessage.LogOutTypeEnum.CleanLogOut)
@@ -450,7 +450,7 @@ namespace Torlelia.Dorlavan.Core
 
         protected void RegisterForLogOutMessage()
         {
-            logOut_Token = Mvx.Resolve<IMvxMessenger>().Subscribe<LogOutMessage>(OnLogOutMessageRecieved);
+            logOut_Token = Mvx.Resolve<IMvxMessenger>().Subscribe<LogOutMessage>(OnLogOutMessageReceived);
         }
 
         #endregion

@@ -99,11 +99,11 @@ namespace Torlelia.Dorlavan.Core
 
                 // Local time is used, matching DateTime.Today used for the day query.
                 var now = DateTime.Now;
-                var appContainingNow = result.Data.FirstOrDefault(
+                var appointmentJustNow = result.Data.FirstOrDefault(
                     (a) => a.EndDate >= now.AddMinutes(-justNowThresholdMin) && a.EndDate <= now.AddMinutes(justNowThresholdMin));
-                if (appContainingNow != null)
+                if (appointmentJustNow != null)
                 {
-                    return Result<Appointment>.SuccessResult(appContainingNow);
+                    return Result<Appointment>.SuccessResult(appointmentJustNow);
                 }
                 return Result<Appointment>.SuccessResult();
 

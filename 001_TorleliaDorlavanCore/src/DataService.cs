@@ -265,7 +265,7 @@ namespace Torlelia.Dorlavan.Core
         /// Waits for any running refresh, then runs func under the retry policy; exceptions never
         /// reach the caller and come back as a failed result.
         /// </summary>
-        public async Task<Result<T>> TryAsync<T>(Func<Task<Result<T>>> func, string unsuccesfulMessage = null, Action<Result<T>> doSomethingOnSuccess = null)
+        public async Task<Result<T>> TryAsync<T>(Func<Task<Result<T>>> func, string unsuccessfulMessage = null, Action<Result<T>> doSomethingOnSuccess = null)
         {
             try
             {
@@ -275,9 +275,9 @@ namespace Torlelia.Dorlavan.Core
 
                 var result = await autoLoginTask;
                 // A caller message replaces the server's message only on failure.
-                if (!result.Success && unsuccesfulMessage != null)
+                if (!result.Success && unsuccessfulMessage != null)
                 {
-                    result.Message = unsuccesfulMessage;
+                    result.Message = unsuccessfulMessage;
                 }
                 if (result.Success && doSomethingOnSuccess != null)
                     doSomethingOnSuccess.Invoke(result);
@@ -289,16 +289,16 @@ namespace Torlelia.Dorlavan.Core
             }
         }
 
-        public async Task<Result> TryAsync(Func<Task<Result>> func, string unsuccesfulMessage = null)
+        public async Task<Result> TryAsync(Func<Task<Result>> func, string unsuccessfulMessage = null)
         {
             try
             {
                 await GetCurrentRefreshTokenTask();
 
                 var result = await autoLoginPolicy.ExecuteAsync(func);
-                if (!result.Success && unsuccesfulMessage != null)
+                if (!result.Success && unsuccessfulMessage != null)
                 {
-                    result.Message = unsuccesfulMessage;
+                    result.Message = unsuccessfulMessage;
                 }
                 return result;
             }

@@ -50,14 +50,14 @@ namespace Torlelia.Dorlavan.Core
             }
         }
 
-        public void UpserMediaItem(MediaItemStorage obj)
+        public void UpsertMediaItem(MediaItemStorage item)
         {
             InitDatabase();
 
             // The lock serialises access from upload tasks running on thread-pool threads.
             lock (_mediaCollectionLock)
             {
-                _mediaCollection?.Upsert(obj);
+                _mediaCollection?.Upsert(item);
             }
         }
 

@@ -37,7 +37,7 @@ namespace Torlelia.Dorlavan.Core {
         /// Patient Id whose episodes are cached in _treatmentEpisodes, so repeated selection for
         /// the same patient does not refetch.
         /// </summary>
-        private string _loadedTreatmentEpisodedPatientId;
+        private string _loadedTreatmentEpisodesPatientId;
         private List<TreatmentEpisode> _treatmentEpisodes = null;
 
         public override void Prepare(EditAppointmentConfig parameter) {
@@ -267,9 +267,9 @@ namespace Torlelia.Dorlavan.Core {
 
             // Switching patient forces a reload; after a failed load no Id is recorded, so the
             // next call tries again.
-            if(SelectedPatient.Id != _loadedTreatmentEpisodedPatientId) {
+            if(SelectedPatient.Id != _loadedTreatmentEpisodesPatientId) {
                 _treatmentEpisodes = await HandleResult(Mvx.IoCProvider.Resolve<IPatientDataService>().GetPatientEpisodes(SelectedPatient.Id));
-                _loadedTreatmentEpisodedPatientId = _treatmentEpisodes != null ? SelectedPatient.Id : null;
+                _loadedTreatmentEpisodesPatientId = _treatmentEpisodes != null ? SelectedPatient.Id : null;
             }
 
             if(_treatmentEpisodes != null) {

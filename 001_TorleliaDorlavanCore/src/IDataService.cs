@@ -19,7 +19,7 @@ namespace Torlelia.Dorlavan.Core
         /// Runs the call, reports the failure message when the call is unsuccessful, and runs the
         /// callback only on success.
         /// </summary>
-        Task<Result<T>> TryAsync<T>(Func<Task<Result<T>>> func, string unsuccesfulMessage = null, Action<Result<T>> doSomethingOnSuccess = null);
-        Task<Result> TryAsync(Func<Task<Result>> func, string unsuccesfulMessage = null);
+        Task<Result<T>> TryAsync<T>(Func<Task<Result<T>>> func, string unsuccessfulMessage = null, Action<Result<T>> doSomethingOnSuccess = null);
+        Task<Result> TryAsync(Func<Task<Result>> func, string unsuccessfulMessage = null);
     }
 }

@@ -14,7 +14,7 @@ namespace Torlelia.Dorlavan.Core
         /// database path.
         /// </summary>
         Func<string, string> GetDbPath { get; set; }
-        void UpserMediaItem(MediaItemStorage obj);
+        void UpsertMediaItem(MediaItemStorage item);
         void DeleteMediaItem(Guid id);
         List<MediaItemStorage> GetMediaItemList();
     }

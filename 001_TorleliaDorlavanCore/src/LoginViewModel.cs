@@ -122,7 +122,7 @@ namespace Torlelia.Dorlavan.Core
             new MvxAsyncCommand(async () =>
             {
                 // Reset the time out timer timestamp
-                TimeOutHelper.Instance.ReportActiviy();
+                TimeOutHelper.Instance.ReportActivity();
 
                 // Check Service status
                 if (!await HandleResult(Mvx.Resolve<IDataService>().GetServiceIsAvailable(), true, "De Dorlavan server lijkt onbereikbaar. Probeer het later opnieuw of neem contact op met Customer Support: 012-345 67 89"))

@@ -110,11 +110,11 @@ namespace Torlelia.Dorlavan.Core
         {
             var take_photo = "Foto maken";
             var pick_photo = "Kies foto uit galerij";
-            var restult = await UserDialogs.Instance.ActionSheetAsync("Foto toevoegen", "Annuleren", null, null, take_photo, pick_photo);
+            var result = await UserDialogs.Instance.ActionSheetAsync("Foto toevoegen", "Annuleren", null, null, take_photo, pick_photo);
 
-            if (restult == pick_photo)
+            if (result == pick_photo)
                 await PickPhotoAsync(vm, patient);
-            else if (restult == take_photo)
+            else if (result == take_photo)
                 await TakePhotoAsync(vm, patient);
         }
 
@@ -123,10 +123,10 @@ namespace Torlelia.Dorlavan.Core
             var take_video = "Video opnemen";
             var pick_video = "Kies video uit galerij";
 
-            var restult = await UserDialogs.Instance.ActionSheetAsync("Video toevoegen", "Annuleren", null, null, take_video, pick_video);
-            if (restult == pick_video)
+            var result = await UserDialogs.Instance.ActionSheetAsync("Video toevoegen", "Annuleren", null, null, take_video, pick_video);
+            if (result == pick_video)
                 await PickVideoAsync(vm, patient);
-            else if (restult == take_video)
+            else if (result == take_video)
                 await TakeVideoAsync(vm, patient);
         }
 

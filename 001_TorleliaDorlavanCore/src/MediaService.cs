@@ -71,7 +71,7 @@ namespace Torlelia.Dorlavan.Core
                     string thumbFileName = Path.GetFileName(item.ThumbnailPath);
                     item.ThumbnailPath = Path.Combine(mediaFolder, thumbFileName);
                 }
-                Db.UpserMediaItem(item);
+                Db.UpsertMediaItem(item);
             }
         }
 
@@ -89,14 +89,14 @@ namespace Torlelia.Dorlavan.Core
 
         void InsertOrUpdateMediaItemInStorage(MediaItemStorage item)
         {
-            Db.UpserMediaItem(item);
+            Db.UpsertMediaItem(item);
         }
 
         /// <summary>
         /// Runs at the start of every scheduling pass, so expired uploads are cleaned up only when
         /// an upload is triggered.
         /// </summary>
-        async Task DeleteExpiredOrUpdateMediaItems()
+        async Task DeleteExpiredMediaItems()
         {
             var expiredDoneItems = GetMediaItemsFromStorage()
                 .Where(i => i.Status == MediaUploadStatus.Uploaded && DateTime.UtcNow - i.TimeStamp >= _mediaItemLifeTime);
@@ -209,11 +209,11 @@ namespace Torlelia.Dorlavan.Core
         async Task uploadingAction()
         {
             _cancelTokenSource?.Token.ThrowIfCancellationRequested();
-            await DeleteExpiredOrUpdateMediaItems();
+            await DeleteExpiredMediaItems();
 
             // upload tasks
-            var mediatItems = GetToDoMediaItems();
-            int mediaItemCount = mediatItems.Count;
+            var mediaItems = GetToDoMediaItems();
+            int mediaItemCount = mediaItems.Count;
 
             var patientDataService = Mvx.IoCProvider.Resolve<IPatientDataService>();
 
@@ -228,7 +228,7 @@ namespace Torlelia.Dorlavan.Core
                 }
                 if (_uploadTasks.Count < MAX_UPLOAD_TASKS)
                 {
-                    var newItem = mediatItems.FirstOrDefault(t => !_uploadTasks.ContainsKey(t.StorageId));
+                    var newItem = mediaItems.FirstOrDefault(t => !_uploadTasks.ContainsKey(t.StorageId));
                     if (newItem != null && !_uploadTasks.ContainsKey(newItem.StorageId))
                     {
                         var task = new UploadTask(newItem, Db, patientDataService);
@@ -243,8 +243,8 @@ namespace Torlelia.Dorlavan.Core
                 // The status message is published on every pass, including passes that start
                 // nothing, so observers see progress once per second.
                 Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new MediaServiceStatusChangedMessage(this));
-                mediatItems = GetToDoMediaItems();
-                mediaItemCount = mediatItems.Count;
+                mediaItems = GetToDoMediaItems();
+                mediaItemCount = mediaItems.Count;
             }
         }
 
@@ -264,9 +264,9 @@ namespace Torlelia.Dorlavan.Core
             TriggerUploadTask();
         }
 
-        public async Task<Result> DeleteItem(MediaItemStorage item, bool showLoadding = true)
+        public async Task<Result> DeleteItem(MediaItemStorage item, bool showLoading = true)
         {
-            if (showLoadding)
+            if (showLoading)
             {
                 UserDialogs.Instance.ShowLoading();
             }
@@ -295,7 +295,7 @@ namespace Torlelia.Dorlavan.Core
                     return Result.SuccessResult();
                 });
 
-                if (showLoadding)
+                if (showLoading)
                 {
                     UserDialogs.Instance.HideLoading();
                 }
@@ -303,7 +303,7 @@ namespace Torlelia.Dorlavan.Core
                 return result;
             } catch (Exception e)
             {
-                if (showLoadding)
+                if (showLoading)
                 {
                     UserDialogs.Instance.HideLoading();
                 }

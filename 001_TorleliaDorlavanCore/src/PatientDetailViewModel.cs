@@ -435,7 +435,7 @@ namespace Torlelia.Dorlavan.Core
 
                 }
 
-            }, unsuccesfulMessage: "Het is niet gelukt om een foto te maken");
+            }, unsuccessfulMessage: "Het is niet gelukt om een foto te maken");
         }
 
         public IMvxCommand AddMediaCommand

@@ -91,10 +91,10 @@ namespace Torlelia.Dorlavan.Core
                 Value = Value.Substring(0, Value.Length - 1);
         }
 
-        public void Add(string charr)
+        public void Add(string character)
         {
-            if (!string.IsNullOrEmpty(charr))
-                Value += charr;
+            if (!string.IsNullOrEmpty(character))
+                Value += character;
         }
 
         public bool IsFilled => _value.Length == _maxLength;

@@ -59,7 +59,7 @@ namespace Torlelia.Dorlavan.Core
             set { Settings.ActivityTimeStamp = value.ToString("O"); }
         }
 
-        public void ReportActiviy()
+        public void ReportActivity()
         {
             ActivityTimeStamp = DateTime.Now;
             _paused = false;
@@ -90,7 +90,7 @@ namespace Torlelia.Dorlavan.Core
                 });
             }
             else
-                ReportActiviy();
+                ReportActivity();
         }
 
         public void Stop()
@@ -116,7 +116,7 @@ namespace Torlelia.Dorlavan.Core
             if (_paused)
             {
                 //Reset activity time
-                ReportActiviy();
+                ReportActivity();
                 _paused = true;
                 return false;
             }

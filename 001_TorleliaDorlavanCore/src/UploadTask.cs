@@ -249,7 +249,7 @@ namespace Torlelia.Dorlavan.Core
 
         private void UpdateMediaItem()
         {
-            _databaseService.UpserMediaItem(MediaItem);
+            _databaseService.UpsertMediaItem(MediaItem);
         }
     }
 }
