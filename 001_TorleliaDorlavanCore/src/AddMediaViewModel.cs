@@ -203,10 +203,10 @@ namespace Torlelia.Dorlavan.Core
                                    _treatmentEpisodes.Where(e => !string.IsNullOrEmpty(e.Episode)).Select(e => e.Episode).ToArray());
                             // Episodes are matched by display name, so if two share a name the
                             // first one wins.
-                            var x = _treatmentEpisodes?.FirstOrDefault(e => e.Episode == result);
-                            if (x != null)
+                            var episode = _treatmentEpisodes?.FirstOrDefault(e => e.Episode == result);
+                            if (episode != null)
                             {
-                                SelectedEpisode = x;
+                                SelectedEpisode = episode;
                             }
                         }
                     }

@@ -28,7 +28,7 @@ namespace Torlelia.Dorlavan.Core
             // The repeat shortcut is offered only for a treatment, only when the target date is
             // today or later (or unset), and only when no patient was given or it is the same
             // patient.
-            if (appointmentFromJustNow != null && appointmentFromJustNow.AppointmentType.Kind == "treatment" && (!date.HasValue || date.Value.Date >= DateTime.Today) && (patient == null || patient.Id == appointmentFromJustNow.Patient.Id))
+            if (appointmentFromJustNow != null && appointmentFromJustNow.AppointmentType.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT && (!date.HasValue || date.Value.Date >= DateTime.Today) && (patient == null || patient.Id == appointmentFromJustNow.Patient.Id))
             {
                 // The shortcut text is matched later by prefix, so it must not collide with a kind
                 // name.
@@ -92,7 +92,7 @@ namespace Torlelia.Dorlavan.Core
         {
             if (appointment == null)
                 return;
-            if (appointment.AppointmentType?.Kind == "note" || appointment.AppointmentType?.Kind == "treatment")
+            if (appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_NOTE || appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT)
             {
                 executeBeforeShowEditView?.Invoke();
                 await vm.NavigationService.Navigate<EditAppointmentViewModel, EditAppointmentConfig>(new EditAppointmentConfig(appointment));
@@ -116,7 +116,7 @@ namespace Torlelia.Dorlavan.Core
             var option_view_patient = "Patiënt weergeven";
             var option_edit_journal = "Journaal bewerken";
             var options = new System.Collections.Generic.List<string>();
-            if (appointment.AppointmentType?.Kind == "note" || appointment.AppointmentType?.Kind == "treatment")
+            if (appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_NOTE || appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT)
             {
                 // The edit label is renamed to the type name, so the result check below compares
                 // against this renamed text.
@@ -125,7 +125,7 @@ namespace Torlelia.Dorlavan.Core
             }
 
             // Journal editing is hidden for Abakus users.
-            if (appointment.AppointmentType?.Kind == "treatment" && !Settings.IsAbakusUser )
+            if (appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT && !Settings.IsAbakusUser )
                 options.Add(option_edit_journal);
 
             if (appointment.Patient != null)

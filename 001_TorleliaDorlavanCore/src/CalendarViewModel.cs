@@ -61,12 +61,12 @@ namespace Torlelia.Dorlavan.Core
         public override async Task Initialize()
         {
             var api = Mvx.IoCProvider.Resolve<ICalendarDataService>();
-            var personResponse = await api.GetCalendars();
-            var persons = await HandleResult(personResponse);
-            if (persons != null)
+            var calendarsResult = await api.GetCalendars();
+            var calendars = await HandleResult(calendarsResult);
+            if (calendars != null)
             {
-                _calendars = persons;
-                _selectedCalendar = persons.FirstOrDefault(c => c.IsCurrentUser);
+                _calendars = calendars;
+                _selectedCalendar = calendars.FirstOrDefault(c => c.IsCurrentUser);
                 RaisePropertyChanged(() => SelectedCalendar);
             }
 

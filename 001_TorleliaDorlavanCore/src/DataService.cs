@@ -123,9 +123,9 @@ namespace Torlelia.Dorlavan.Core
         {
             var isProduction = Settings.EndpointType == Settings.EndpointTypeEnum.Production;
 
-            var clientId = "YOUR_PRODUCTION_CLIENT_ID";
+            var clientId = Constants.ProductionClientId;
             if (!isProduction)
-                clientId = "YOUR_TEST_CLIENT_ID";
+                clientId = Constants.TestClientId;
 
             var publicClientApplication = PublicClientApplicationBuilder.Create(clientId)
                    .WithB2CAuthority(Constants.GetAuthoritySignin(isProduction))

@@ -43,9 +43,9 @@ namespace Torlelia.Dorlavan.Core
             if (_cachedDeviceInfo == null)
             {
                 Result<DeviceInfo> info = await MvvmCross.Mvx.Resolve<IGeneralDataService>().GetDeviceInfo(DeviceId);
-                // Error code 1003 from the lookup starts registration of a new record; any other
+                // ERROR_CODE_DEVICE_NOT_FOUND from the lookup starts registration of a new record; any other
                 // result is returned as is.
-                if (!info.Success && info.ErrorCode == 1003)
+                if (!info.Success && info.ErrorCode == ResultErrorCodes.ERROR_CODE_DEVICE_NOT_FOUND)
                 {
                     DeviceInfo newDevice = new DeviceInfo();
                     newDevice.DeviceId = DeviceId;
@@ -90,11 +90,11 @@ namespace Torlelia.Dorlavan.Core
         {
             device.DeviceName = Xamarin.Essentials.DeviceInfo.Name;
             if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.Android)
-                device.Platform = 2;
+                device.Platform = DeviceInfo.DEVICEPLATFORM_ANDROID;
             else if (Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS)
-                device.Platform = 1;
+                device.Platform = DeviceInfo.DEVICEPLATFORM_IOS;
             else
-                device.Platform = 0;
+                device.Platform = DeviceInfo.DEVICEPLATFORM_UNKNOWN;
         }
 
         /// <summary>

@@ -28,28 +28,28 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public string ToLongString()
         {
-            var bb = new StringBuilder();
+            var builder = new StringBuilder();
 
-            bb.AppendLine($"Datum: {(Date == DateTime.MinValue ? "-" : Date.ToString("ddd dd MMM yyyy"))}");
+            builder.AppendLine($"Datum: {(Date == DateTime.MinValue ? "-" : Date.ToString("ddd dd MMM yyyy"))}");
             if (!string.IsNullOrEmpty(Assigned))
             {
-                bb.AppendLine($"Toegewezen: {Assigned}");
+                builder.AppendLine($"Toegewezen: {Assigned}");
             }
             if (!string.IsNullOrEmpty(Type))
             {
-                bb.AppendLine($"Type: {Type}");
+                builder.AppendLine($"Type: {Type}");
             }
             if (!string.IsNullOrEmpty(PatientName))
             {
-                bb.AppendLine($"Patiënt: {PatientName}");
+                builder.AppendLine($"Patiënt: {PatientName}");
             }
             if (!string.IsNullOrEmpty(Description))
             {
-                bb.AppendLine($"Beschrijving: {Description}");
+                builder.AppendLine($"Beschrijving: {Description}");
             }
 
             // Trim removes the line break after the last line.
-            return bb.ToString().Trim();
+            return builder.ToString().Trim();
         }
     }
 }

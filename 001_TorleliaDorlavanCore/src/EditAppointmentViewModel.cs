@@ -23,7 +23,7 @@ namespace Torlelia.Dorlavan.Core {
         /// Fallback duration in minutes when the appointment type gives none; also used to derive
         /// EndDate when Length is zero.
         /// </summary>
-        private int _minutesConstant = 30;
+        private int _defaultDurationMinutes = 30;
         private bool _editMode;
         private int _initialMinutes;
 
@@ -56,7 +56,7 @@ namespace Torlelia.Dorlavan.Core {
 
             // Must run before EndDate is set below, because a new appointment with Length 0 ends
             // StartDate plus this value, e.g. 09:00 plus 30 gives 09:30.
-            _minutesConstant = _appointment.AppointmentType?.DefaultDuration ?? 30;
+            _defaultDurationMinutes = _appointment.AppointmentType?.DefaultDuration ?? 30;
 
             // An unset start (DateTime.MinValue) becomes now, so a new appointment never starts in
             // year one.
@@ -68,7 +68,7 @@ namespace Torlelia.Dorlavan.Core {
                 EndDate = _appointment.EndDate;
             }
             else {
-                EndDate = _appointment.StartDate.AddMinutes(_minutesConstant);
+                EndDate = _appointment.StartDate.AddMinutes(_defaultDurationMinutes);
             }
         }
 
@@ -171,7 +171,7 @@ namespace Torlelia.Dorlavan.Core {
                     EndDate = _appointment.EndDate;
                 }
                 else {
-                    EndDate = _appointment.StartDate.AddMinutes(_minutesConstant);
+                    EndDate = _appointment.StartDate.AddMinutes(_defaultDurationMinutes);
                 }
                 RaisePropertyChanged(() => StartDate);
             }
@@ -201,7 +201,7 @@ namespace Torlelia.Dorlavan.Core {
                     // and the start is moved back by the initial length (or the type default),
                     // e.g. end 11:00 and 45 minutes gives start 10:15.
                     if(len == 0 || len > _appointment.Length) {
-                        var minutes = _initialMinutes > 0 ? _initialMinutes : _minutesConstant;
+                        var minutes = _initialMinutes > 0 ? _initialMinutes : _defaultDurationMinutes;
                         _appointment.StartDate = _endDate.AddMinutes(-minutes);
                         _appointment.Length = minutes;
 
@@ -336,7 +336,7 @@ namespace Torlelia.Dorlavan.Core {
 
                         // A chosen type resets the length to its default duration and moves the
                         // end accordingly.
-                        _minutesConstant = result.DefaultDuration;
+                        _defaultDurationMinutes = result.DefaultDuration;
                         _appointment.Length = result.DefaultDuration;
                         EndDate = _appointment.EndDate;
                         RaisePropertyChanged(() => SelectedAppointmentTypeText);
@@ -357,7 +357,7 @@ namespace Torlelia.Dorlavan.Core {
                     return;
                 }
 
-                if(_appointment.AppointmentType?.Kind == "treatment" && _appointment.Patient == null && !EditMode) {
+                if(_appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT && _appointment.Patient == null && !EditMode) {
                     await UserDialogs.Instance.AlertAsync("Er is nog geen patiënt geselecteerd");
                     return;
                 }
@@ -367,7 +367,7 @@ namespace Torlelia.Dorlavan.Core {
                     return;
                 }
 
-                if(_appointment.AppointmentType?.Kind == "note" && String.IsNullOrEmpty(_appointment.Description)) {
+                if(_appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_NOTE && String.IsNullOrEmpty(_appointment.Description)) {
                     await UserDialogs.Instance.AlertAsync("Er is nog geen notitie ingevuld");
                     return;
                 }

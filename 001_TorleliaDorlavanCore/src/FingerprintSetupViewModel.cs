@@ -15,14 +15,14 @@ namespace Torlelia.Dorlavan.Core {
         /// cancelled check leaves it as it was.
         /// </summary>
         public IMvxCommand UseFingerprintCommand => new MvxCommand(async () => {
-            var resolve = Mvx.Resolve<IFingerprint>();
+            var fingerprint = Mvx.Resolve<IFingerprint>();
 
             var request = new AuthenticationRequestConfiguration("Plaats uw vinger", "Inloggen") {
                 CancelTitle = "Annuleren",
                 FallbackTitle = "Gebruik pincode"
             };
 
-            var res = await resolve.AuthenticateAsync(request);
+            var res = await fingerprint.AuthenticateAsync(request);
             if(res.Authenticated) {
                 Analytics.TrackEvent("Event_Settings_TurnFingerprintOn");
                 Settings.UseFingerprintLogin = true;

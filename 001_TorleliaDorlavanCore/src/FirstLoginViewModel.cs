@@ -45,14 +45,14 @@ namespace Torlelia.Dorlavan.Core {
 
             // Null means the name is unknown; true uses the directory login, false falls back to
             // the classic login screen.
-            var azureAdBtc = await this.HandleResult(generalDataService.UserIsAzureAdBtc(_username));
+            var isAzureAdB2cUser = await this.HandleResult(generalDataService.UserIsAzureAdBtc(_username));
             
-            if(!azureAdBtc.HasValue) {
+            if(!isAzureAdB2cUser.HasValue) {
                 await UserDialogs.Instance.AlertAsync("Deze gebruikersnaam is onbekend.");
                 return;
             }
                 
-            if(azureAdBtc.Value) {
+            if(isAzureAdB2cUser.Value) {
                 try {
                     string idToken = (await b2cLoginService.Login(Username)).IdToken;
 

@@ -72,12 +72,12 @@ namespace Torlelia.Dorlavan.Core
                 {
                     new AppointmentTypeKind()
                     {
-                        Id = "treatment",
+                        Id = AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT,
                         Name = "Behandeling"
                     },
                     new AppointmentTypeKind()
                     {
-                        Id = "note",
+                        Id = AppointmentTypeKind.APPOINTMENT_TYPE_KIND_NOTE,
                         Name = "Notitie"
                     }
                 });

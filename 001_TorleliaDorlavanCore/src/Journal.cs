@@ -25,16 +25,16 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public string ToLongString()
         {
-            var bb = new StringBuilder();
+            var builder = new StringBuilder();
 
-            bb.AppendLine($"Datum: {(Date == DateTime.MinValue ? "-" : Date.ToString("ddd dd MMM yyyy"))}");
-            bb.AppendLine($"Journaal: {Description}");
-            bb.AppendLine($"S: {Value1}");
-            bb.AppendLine($"O: {Value2}");
-            bb.AppendLine($"E: {Value3}");
-            bb.AppendLine($"P: {Value4}");
+            builder.AppendLine($"Datum: {(Date == DateTime.MinValue ? "-" : Date.ToString("ddd dd MMM yyyy"))}");
+            builder.AppendLine($"Journaal: {Description}");
+            builder.AppendLine($"S: {Value1}");
+            builder.AppendLine($"O: {Value2}");
+            builder.AppendLine($"E: {Value3}");
+            builder.AppendLine($"P: {Value4}");
 
-            return bb.ToString().Trim();
+            return builder.ToString().Trim();
         }
     }
 }

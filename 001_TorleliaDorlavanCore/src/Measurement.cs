@@ -21,16 +21,16 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public string ToLongString()
         {
-            var bb = new StringBuilder();
+            var builder = new StringBuilder();
 
-            bb.AppendLine($"Datum: {(Date == DateTime.MinValue ? "-" : Date.ToString("ddd dd MMM yyyy"))}");
-            bb.AppendLine($"Instrument: {Instrument}");
+            builder.AppendLine($"Datum: {(Date == DateTime.MinValue ? "-" : Date.ToString("ddd dd MMM yyyy"))}");
+            builder.AppendLine($"Instrument: {Instrument}");
             foreach (string value in Values)
             {
-                bb.AppendLine(value);
+                builder.AppendLine(value);
             }
 
-            return bb.ToString().Trim();
+            return builder.ToString().Trim();
         }
     }
 }

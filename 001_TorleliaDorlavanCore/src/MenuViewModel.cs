@@ -24,13 +24,13 @@ namespace Torlelia.Dorlavan.Core
 
             Items = new List<MenuItem>()
             {
-                new MenuItem("calendar", "Agenda", "icon_calendar"),
-                new MenuItem("tasks", "Taken en Signaleringen", "icon_tasks"),
-                new MenuItem("patientlist", "Patiënten", "icon_group"),
-                new MenuItem("media", "Media", "icon_play"),
-                new MenuItem("info", "Info", "icon_info"),
-                new MenuItem("settings", "Instellingen", "icon_settings"),
-                new MenuItem("logoff", "Uitloggen", "icon_exit")
+                new MenuItem(MenuItem.MENU_CALENDAR, "Agenda", "icon_calendar"),
+                new MenuItem(MenuItem.MENU_TASKS, "Taken en Signaleringen", "icon_tasks"),
+                new MenuItem(MenuItem.MENU_PATIENTLIST, "Patiënten", "icon_group"),
+                new MenuItem(MenuItem.MENU_MEDIA, "Media", "icon_play"),
+                new MenuItem(MenuItem.MENU_INFO, "Info", "icon_info"),
+                new MenuItem(MenuItem.MENU_SETTINGS, "Instellingen", "icon_settings"),
+                new MenuItem(MenuItem.MENU_LOGOFF, "Uitloggen", "icon_exit")
             };
         }
 
@@ -46,38 +46,38 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public IMvxAsyncCommand<MenuItem> MenuItemClickCommand => new MvxAsyncCommand<MenuItem>(async (item, t) =>
         {
-            if (item.Id == "calendar")
+            if (item.Id == MenuItem.MENU_CALENDAR)
             {
                 NavigationService.Navigate<CalendarViewModel>();
             }
 
-            if(item.Id == "patientlist")
+            if(item.Id == MenuItem.MENU_PATIENTLIST)
             {
                 NavigationService.Navigate<PatientListViewModel>();
             }
 
-            if (item.Id == "media")
+            if (item.Id == MenuItem.MENU_MEDIA)
             {
                 NavigationService.Navigate<MediaViewModel>();
             }
 
-            if (item.Id == "tasks")
+            if (item.Id == MenuItem.MENU_TASKS)
             {
                 NavigationService.Navigate<TasksViewModel>();
             }
 
-            if (item.Id == "settings")
+            if (item.Id == MenuItem.MENU_SETTINGS)
             {
                 NavigationService.Navigate<SettingsViewModel>();
             }
 
-            if (item.Id == "info")
+            if (item.Id == MenuItem.MENU_INFO)
             {
                 NavigationService.Navigate<InfoViewModel>();
             }
 
             // Logout does not navigate here; it only publishes the message for handlers elsewhere.
-            if (item.Id == "logoff")
+            if (item.Id == MenuItem.MENU_LOGOFF)
             {
                 // The count is read synchronously; only when it is above zero is the user asked to
                 // confirm.

@@ -22,7 +22,7 @@ namespace Torlelia.Dorlavan.Core
             // The id that was requested is written onto the returned patient, so Data.Id always
             // matches the argument.
             return TryAsync(() => RestService.GetPatientDetail(id), doSomethingOnSuccess:
-                p => p.Data.Id = id);
+                result => result.Data.Id = id);
         }
 
         public Task<Result<List<TreatmentEpisode>>> GetPatientEpisodes(string id, bool includeInactive = false)
@@ -40,9 +40,9 @@ namespace Torlelia.Dorlavan.Core
             // Each appointment gets a reference to the Patient instance passed in, so the list
             // shares the caller's object.
             return TryAsync(() => RestService.GetPatientAppointments(patient.Id, episodeId),
-                doSomethingOnSuccess: lst =>
+                doSomethingOnSuccess: result =>
                 {
-                    foreach (var appointment in lst.Data)
+                    foreach (var appointment in result.Data)
                     {
                         appointment.Patient = patient;
                     }

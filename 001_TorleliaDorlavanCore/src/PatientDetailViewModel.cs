@@ -408,18 +408,18 @@ namespace Torlelia.Dorlavan.Core
                                  
                 if (mediaFile != null)
                 {
-                    string file = System.IO.Path.GetFileName(mediaFile.Path);
+                    string fileName = System.IO.Path.GetFileName(mediaFile.Path);
 
                     // The photo stream is written to a temporary file and read back, so the same
                     // bytes are uploaded and shown.
-                    var fileName = this.SaveToTempFile(mediaFile.GetStream(), file);
+                    var tempFilePath = this.SaveToTempFile(mediaFile.GetStream(), fileName);
 
-                    byte[] dataBytes = System.IO.File.ReadAllBytes(fileName);
+                    byte[] dataBytes = System.IO.File.ReadAllBytes(tempFilePath);
                     
                     var photo = new PatientPhoto
                     { Data = ImageDataHelper.ToBase64String(dataBytes),
-                      FileName = string.IsNullOrEmpty(file)
-                      ? "Photo" + DateTime.Now.ToString("_yyyyMMdd_HHmm") + ".jpg" : file
+                      FileName = string.IsNullOrEmpty(fileName)
+                      ? "Photo" + DateTime.Now.ToString("_yyyyMMdd_HHmm") + ".jpg" : fileName
                     };
 
 

@@ -45,9 +45,9 @@ namespace Torlelia.Dorlavan.Core
 			RefreshCommand.Execute();
 		}
 
-		public IMvxAsyncCommand<SimpleDataItem> EditJournalCommand => new MvxAsyncCommand<SimpleDataItem>(async da => 
+		public IMvxAsyncCommand<SimpleDataItem> EditJournalCommand => new MvxAsyncCommand<SimpleDataItem>(async item => 
 		{
-			var journal = da.Data as Journal;
+			var journal = item.Data as Journal;
 			if(journal == null)
 			{
 				return;

@@ -143,10 +143,10 @@ namespace Torlelia.Dorlavan.Core
                                                                                {
                                                                                    string view_workweek = "Werkweek";
                                                                                    string view_week = "Week";
-                                                                                   var vt = await UserDialogs.Instance.ActionSheetAsync("Week weergave", "Annuleren", null, null, view_workweek, view_week);
-                                                                                   if (vt == view_workweek)
+                                                                                   var choice = await UserDialogs.Instance.ActionSheetAsync("Week weergave", "Annuleren", null, null, view_workweek, view_week);
+                                                                                   if (choice == view_workweek)
                                                                                        Settings.WeekView = Settings.WeekViewType.Workweek;
-                                                                                   else if (vt == view_week)
+                                                                                   else if (choice == view_week)
                                                                                        Settings.WeekView = Settings.WeekViewType.Week;
 
                                                                                    await RaisePropertyChanged(() => CalendarWeekViewText);
@@ -169,10 +169,10 @@ namespace Torlelia.Dorlavan.Core
                                                                                {
                                                                                    string textcolor_dark = "Donker";
                                                                                    string textcolor_light = "Licht";
-                                                                                   var vt = await UserDialogs.Instance.ActionSheetAsync("Afspraak tekstkleur", "Annuleren", null, null, textcolor_dark, textcolor_light);
-                                                                                   if (vt == textcolor_dark)
+                                                                                   var choice = await UserDialogs.Instance.ActionSheetAsync("Afspraak tekstkleur", "Annuleren", null, null, textcolor_dark, textcolor_light);
+                                                                                   if (choice == textcolor_dark)
                                                                                        Settings.CalendarItemTextColor = Settings.CalendarItemTextColorType.Dark;
-                                                                                   else if (vt == textcolor_light)
+                                                                                   else if (choice == textcolor_light)
                                                                                        Settings.CalendarItemTextColor = Settings.CalendarItemTextColorType.Light;
 
                                                                                    await RaisePropertyChanged(() => CalendarItemTextColorText);
@@ -185,7 +185,7 @@ namespace Torlelia.Dorlavan.Core
             // scan leaves the setting off, and the raise below flips the switch back.
             if (!Settings.UseFingerprintLogin & enabled)
             {
-                var checkService = MvvmCross.Mvx.Resolve<Plugin.Fingerprint.Abstractions.IFingerprint>();
+                var fingerprint = MvvmCross.Mvx.Resolve<Plugin.Fingerprint.Abstractions.IFingerprint>();
 
                 var authRequestConfig =
                     new Plugin.Fingerprint.Abstractions.AuthenticationRequestConfiguration("Inloggen met vingerafdruk", "Inloggen")
@@ -194,7 +194,7 @@ namespace Torlelia.Dorlavan.Core
                         FallbackTitle = "Gebruik pincode",
                     };
 
-                var fingerPrintResult = await checkService.AuthenticateAsync(authRequestConfig);
+                var fingerPrintResult = await fingerprint.AuthenticateAsync(authRequestConfig);
 
                 if (fingerPrintResult.Authenticated)
                 {
@@ -228,8 +228,8 @@ namespace Torlelia.Dorlavan.Core
 
         public IMvxCommand FullLogOutCommand => new MvxCommand(async () =>
         {
-            bool vt = await UserDialogs.Instance.ConfirmAsync("Wilt u het huidige account loskoppelen van dit toestel?", null, "Ja", "Nee");
-            if (vt)
+            bool confirmed = await UserDialogs.Instance.ConfirmAsync("Wilt u het huidige account loskoppelen van dit toestel?", null, "Ja", "Nee");
+            if (confirmed)
             {
                 Analytics.TrackEvent("Event_Settings_FullLogOut");
 
@@ -323,11 +323,11 @@ namespace Torlelia.Dorlavan.Core
         async Task<int> askForTimespan(string title)
         {
             var list = new[] { min1, min5, min10, min15, min30, min60, min90, min120 };
-            var vt = await UserDialogs.Instance.ActionSheetAsync(title, "Annuleren", null, null, list);
+            var choice = await UserDialogs.Instance.ActionSheetAsync(title, "Annuleren", null, null, list);
 
             // Maps the chosen label back to minutes, e.g. "1 uur" gives 60; cancel or a null
             // answer gives -1.
-            return vt switch
+            return choice switch
             {
                 var s when s == min1 => 1,
                 var s when s == min5 => 5,
@@ -344,9 +344,9 @@ namespace Torlelia.Dorlavan.Core
         async Task<Settings.PhotoVideoQuality> askForVideoPhotoQuality(string title, Settings.PhotoVideoQuality defaultValue)
         {
             var list = new[] { qualityLow, qualityMedium, qualityHigh };
-            var vt = await UserDialogs.Instance.ActionSheetAsync(title, "Annuleren", null, null, list);
+            var choice = await UserDialogs.Instance.ActionSheetAsync(title, "Annuleren", null, null, list);
 
-            return vt switch
+            return choice switch
             {
                 var s when s == qualityLow => Settings.PhotoVideoQuality.Low,
                 var s when s == qualityMedium => Settings.PhotoVideoQuality.Medium,

@@ -47,8 +47,8 @@ namespace Torlelia.Dorlavan.Core
             if (!(t.Data is DorlavanTask tsk))
                 return;
 
-            var vt = await UserDialogs.Instance.ConfirmAsync("Wilt u deze taak afronden?", null, "Ja", "Nee");
-            if (vt)
+            var confirmed = await UserDialogs.Instance.ConfirmAsync("Wilt u deze taak afronden?", null, "Ja", "Nee");
+            if (confirmed)
             {
                 Analytics.TrackEvent("Event_Tasks_MarkTaskDone");
                 // The task is changed in place before the update call, so if the update fails the

@@ -50,8 +50,8 @@ namespace Torlelia.Dorlavan.Droid
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             // Inflated with MvvmCross bindings and no parent, and the base result is discarded.
-            var fragment = this.BindingInflate(FragmentId, null);
-            _toolbar = fragment.FindViewById<Toolbar>(Resource.Id.tools_toolbar);
+            var view = this.BindingInflate(FragmentId, null);
+            _toolbar = view.FindViewById<Toolbar>(Resource.Id.tools_toolbar);
 
             if (_toolbar != null)
             {
@@ -66,7 +66,7 @@ namespace Torlelia.Dorlavan.Droid
                 };
                 (ParentActivity as INavigationActivity).DrawerLayout.AddDrawerListener(_drawerToggle);
             }
-            return fragment;
+            return view;
         }
 
         public override void OnDestroyView()

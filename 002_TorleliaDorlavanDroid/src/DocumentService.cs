@@ -20,17 +20,17 @@ namespace Torlelia.Dorlavan.Droid
             Android.Net.Uri uri = Android.Net.Uri.Parse(url);
             Intent intent = new Intent(Intent.ActionView, uri);
 
-            var platform = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>();
-            platform.Activity.StartActivity(intent);
+            var topActivity = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>();
+            topActivity.Activity.StartActivity(intent);
         }
 
         public string GetTempFileName(string extensions = "")
         {
-            var platform = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>();
+            var topActivity = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>();
 
             // Only the file name of the system temp file is reused, placed in the activity cache
             // folder with the given suffix appended, e.g. "tmp1A2.tmp" + ".pdf".
-            return Path.Combine(platform.Activity.CacheDir.AbsolutePath, Path.GetFileName(Path.GetTempFileName()) + extensions);
+            return Path.Combine(topActivity.Activity.CacheDir.AbsolutePath, Path.GetFileName(Path.GetTempFileName()) + extensions);
         }
     }
 }

@@ -67,14 +67,14 @@ namespace Torlelia.Dorlavan.Droid
             this._onOkCallback = onOkCallback;
             // The picker takes zero-based months, so one is subtracted here and added back in
             // OnDateSet.
-            var dclass = DatePickerDialog.NewInstance(this, _dateTime.Year, _dateTime.Month - 1, _dateTime.Day);
-            dclass.Show(this.SupportFragmentManager, DATEPICKER_TAG);
+            var datePicker = DatePickerDialog.NewInstance(this, _dateTime.Year, _dateTime.Month - 1, _dateTime.Day);
+            datePicker.Show(this.SupportFragmentManager, DATEPICKER_TAG);
         }
 
         private void ShowTimePicker()
         {
-            var tclass = TimePickerDialog.NewInstance(this, _dateTime.Hour, _dateTime.Minute, true);
-            tclass.Show(this.SupportFragmentManager, TIMEPICKER_TAG);
+            var timePicker = TimePickerDialog.NewInstance(this, _dateTime.Hour, _dateTime.Minute, true);
+            timePicker.Show(this.SupportFragmentManager, TIMEPICKER_TAG);
         }
 
         public void InitView()
@@ -88,17 +88,17 @@ namespace Torlelia.Dorlavan.Droid
 
         private void Start_Click(object sender, EventArgs e)
         {
-            ShowDatePicker(ViewModel.StartDate, (obj) =>
+            ShowDatePicker(ViewModel.StartDate, (date) =>
             {
-                ViewModel.StartDate = obj;
+                ViewModel.StartDate = date;
             });
         }
 
         private void End_Click(object sender, EventArgs e)
         {
-            ShowDatePicker(ViewModel.EndDate, (obj) =>
+            ShowDatePicker(ViewModel.EndDate, (date) =>
             {
-                ViewModel.EndDate = obj;
+                ViewModel.EndDate = date;
             });
         }
 

@@ -8,7 +8,7 @@ namespace Torlelia.Dorlavan.Droid
         /// Returns a new ARGB_8888 copy with corners rounded by the given radius in pixels, and the
         /// input bitmap is left unchanged.
         /// </summary>
-        public static Bitmap getRoundedCornerBitmap(Bitmap bitmap, int pixels)
+        public static Bitmap GetRoundedCornerBitmap(Bitmap bitmap, int pixels)
         {
 
             Bitmap result = Bitmap.CreateBitmap(bitmap.Width, bitmap.Height, Bitmap.Config.Argb8888);

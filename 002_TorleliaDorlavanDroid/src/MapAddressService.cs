@@ -15,8 +15,8 @@ namespace Torlelia.Dorlavan.Droid
             Uri geoLocation = Uri.Parse("geo:0,0?q=" + address.Replace("\\n", "+").Replace(" ", "+"));
             var intent = new Intent(Intent.ActionView, geoLocation);
 
-            var platform = Mvx.Resolve<MvvmCross.Platforms.Android.IMvxAndroidCurrentTopActivity>();
-            platform.Activity.StartActivity(intent);
+            var topActivity = Mvx.Resolve<MvvmCross.Platforms.Android.IMvxAndroidCurrentTopActivity>();
+            topActivity.Activity.StartActivity(intent);
 
             return Task.CompletedTask;
         }

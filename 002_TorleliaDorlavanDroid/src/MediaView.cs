@@ -109,16 +109,16 @@ namespace Torlelia.Dorlavan.Droid
                 return;
             }
 
-            var uri = media.Path;
+            var path = media.Path;
 
             try
             {
                 // The MIME type comes from the file extension alone; an unknown extension gives a
                 // null type.
-                var ext = MimeTypeMap.GetFileExtensionFromUrl(uri);
+                var ext = MimeTypeMap.GetFileExtensionFromUrl(path);
                 var mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(ext);
 
-                Java.IO.File file = new Java.IO.File(uri);
+                Java.IO.File file = new Java.IO.File(path);
                 file.SetReadable(true);
 
                 Intent viewFileIntent = new Intent(Intent.ActionView);

@@ -20,22 +20,22 @@ namespace Torlelia.Dorlavan.Droid
 
         public RoundedImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
-            init();
+            Init();
         }
 
         public RoundedImageView(Context context) : base(context)
         {
-            init();
+            Init();
         }
 
         public RoundedImageView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            init();
+            Init();
         }
 
         public RoundedImageView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
         {
-            init();
+            Init();
         }
 
         public void SetRadius(float radius)
@@ -43,7 +43,7 @@ namespace Torlelia.Dorlavan.Droid
             this.radius = radius;
         }
 
-        private void init()
+        private void Init()
         {
             path = new Path();
         }

@@ -18,10 +18,10 @@ namespace Torlelia.Dorlavan.Droid.Views
 
             _pnlUpdateApp = FindViewById<LinearLayout>(Resource.Id.pnlUpdateApp);
             // Gone removes the panel from the layout when no update is available.
-            ViewModel.ShowUpdateAppPanel = (f) =>
+            ViewModel.ShowUpdateAppPanel = (show) =>
             {
                 if (_pnlUpdateApp == null) return;
-                _pnlUpdateApp.Visibility = f ? ViewStates.Visible : ViewStates.Gone;
+                _pnlUpdateApp.Visibility = show ? ViewStates.Visible : ViewStates.Gone;
             };
             // Passes true to InitToolbar.
             InitToolbar(true);

@@ -24,7 +24,7 @@ namespace Torlelia.Dorlavan.Droid.Views
             var webview = FindViewById<WebView>(Resource.Id.wvTos);
             if (webview != null)
             {
-                webview.SetWebViewClient(new TempWebViewClient(ViewModel));
+                webview.SetWebViewClient(new TermsOfUseWebViewClient(ViewModel));
                 webview.Settings.JavaScriptEnabled = true;
                 webview.Settings.SetPluginState(Android.Webkit.WebSettings.PluginState.On);
                 // The terms URL is escaped because it is passed as a query parameter to the
@@ -33,11 +33,11 @@ namespace Torlelia.Dorlavan.Droid.Views
             }
         }
 
-        public class TempWebViewClient : WebViewClient
+        public class TermsOfUseWebViewClient : WebViewClient
         {
             private TermsOfUseViewModel _viewModel;
 
-            public TempWebViewClient(TermsOfUseViewModel vm)
+            public TermsOfUseWebViewClient(TermsOfUseViewModel vm)
             {
                 this._viewModel = vm;
             }

@@ -9,6 +9,6 @@ namespace Torlelia.Dorlavan.Core.Services.Interfaces
         /// Signs the given user in through Azure AD B2C and returns the library's authentication
         /// result.
         /// </summary>
-        Task<AuthenticationResult> Login(string _username);
+        Task<AuthenticationResult> Login(string username);
     }
 }
