@@ -115,7 +115,7 @@ namespace Torlelia.Dorlavan.Core
             var option_edit_appointment = "Afspraak wijzigen";
             var option_view_patient = "Patiënt weergeven";
             var option_edit_journal = "Journaal bewerken";
-            var options = new System.Collections.Generic.List<string>();
+            var options = new List<string>();
             if (appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_NOTE || appointment.AppointmentType?.Kind == AppointmentTypeKind.APPOINTMENT_TYPE_KIND_TREATMENT)
             {
                 // The edit label is renamed to the type name, so the result check below compares

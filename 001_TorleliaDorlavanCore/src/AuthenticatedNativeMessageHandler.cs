@@ -20,7 +20,7 @@ namespace Torlelia.Dorlavan.Core
             var authorization = request.Headers.Authorization;
             // Only Bearer headers are rewritten; requests with no Authorization header or another
             // scheme are sent unchanged.
-            if (authorization != null && request.Headers.Authorization.Scheme.StartsWith("Bearer", StringComparison.CurrentCultureIgnoreCase))
+            if (authorization != null && authorization.Scheme.StartsWith("Bearer", StringComparison.CurrentCultureIgnoreCase))
             {
                 request.Headers.Authorization = new AuthenticationHeaderValue(authorization.Scheme, Settings.AccessToken);
             }

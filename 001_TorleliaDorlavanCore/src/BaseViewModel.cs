@@ -237,7 +237,7 @@ namespace Torlelia.Dorlavan.Core
 
                     if (errorResult != null)
                     {
-                        if (apiException.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                        if (apiException.StatusCode == HttpStatusCode.InternalServerError)
                         {
                             await ShowError(errorResult, null, $"{(!string.IsNullOrWhiteSpace(unsuccessfulMessage) ? $"{unsuccessfulMessage}\n" : string.Empty)}({apiException.StatusCode.ToString()}):\n");
                         }

@@ -19,7 +19,7 @@ namespace Torlelia.Dorlavan.Core
         public IMvxAsyncCommand SelectTherapistCommand { get; }
         public IMvxAsyncCommand AddNewAppointmentCommand { get; }
 
-        MvvmCross.Navigation.IMvxNavigationService _navigationService;
+        IMvxNavigationService _navigationService;
 
         List<Calendar> _calendars;
         Calendar _selectedCalendar;

@@ -169,7 +169,7 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         Task GetCurrentRefreshTokenTask()
         {
-            var result = Task.CompletedTask;
+            Task result;
 
             lock (_refreshingTokenTaskLock)
             {
@@ -271,9 +271,7 @@ namespace Torlelia.Dorlavan.Core
             {
                 await GetCurrentRefreshTokenTask();
 
-                var autoLoginTask = autoLoginPolicy.ExecuteAsync(func);
-
-                var result = await autoLoginTask;
+                var result = await autoLoginPolicy.ExecuteAsync(func);
                 // A caller message replaces the server's message only on failure.
                 if (!result.Success && unsuccessfulMessage != null)
                 {

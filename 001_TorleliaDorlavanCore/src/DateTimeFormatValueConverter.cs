@@ -20,7 +20,7 @@ namespace Torlelia.Dorlavan.Core
 				return value.ToString();
 			}
 
-            return value.ToString(parameter as string);
+            return value.ToString(format);
 		}
 	}
 }

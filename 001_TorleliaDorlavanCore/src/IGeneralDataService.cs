@@ -21,7 +21,7 @@ namespace Torlelia.Dorlavan.Core
         /// <summary>
         /// This overload narrows the appointment types to those of one appointment kind.
         /// </summary>
-        Task<Result<System.Collections.Generic.List<AppointmentType>>> GetAppointmentTypes(string appointmentKindId);
+        Task<Result<List<AppointmentType>>> GetAppointmentTypes(string appointmentKindId);
         Task<Result<AppointmentType>> GetDefaultAppointmentType(string appointmentKindId);
         Task<Result<List<SubCompany>>> GetSubCompanies();
         /// <summary>

@@ -34,7 +34,7 @@ namespace Torlelia.Dorlavan.Core
         /// </summary>
         public static byte[] ToByteArray(this string input)
         {
-            return System.Convert.FromBase64String(input);
+            return Convert.FromBase64String(input);
         }
     }
 }

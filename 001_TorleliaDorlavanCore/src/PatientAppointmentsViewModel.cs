@@ -63,9 +63,7 @@ namespace Torlelia.Dorlavan.Core
 
             // ConfigureAwait(false) means the code after this may run off the UI thread, so the
             // final list is set through InvokeOnMainThread.
-            var result = await Mvx.Resolve<IPatientDataService>().GetPatientAppointments(CurrentPatient, CurrentPatient.EpisodeId).GetDataOnSuccess().ConfigureAwait(false);
-
-            _list = result;
+            _list = await Mvx.Resolve<IPatientDataService>().GetPatientAppointments(CurrentPatient, CurrentPatient.EpisodeId).GetDataOnSuccess().ConfigureAwait(false);
 
             // false prevents an empty result from triggering another refresh, which would loop.
             ApplyFilter(false);
@@ -171,9 +169,9 @@ namespace Torlelia.Dorlavan.Core
             {
                 return new MvxAsyncCommand<object>(async (o, t) =>
                 {
-                    if (o is Appointment)
+                    if (o is Appointment appointment)
                     {
-                        await this.ExecuteSimpleAppointmentSelectedAction(o as Appointment, () =>
+                        await this.ExecuteSimpleAppointmentSelectedAction(appointment, () =>
                         {
                             Analytics.TrackEvent("Event_Calendar_EditAppointment");
                         }, CustomAlertAction);

@@ -220,9 +220,9 @@ namespace Torlelia.Dorlavan.Core
                 {
                     // Each row carries the command to run in its Data; rows without one do nothing
                     // when tapped.
-                    if (i != null && i.Data is IMvxCommand)
+                    if (i != null && i.Data is IMvxCommand command)
                     {
-                        (i.Data as IMvxCommand).Execute();
+                        command.Execute();
                     }
                 });
             }
@@ -782,7 +782,7 @@ namespace Torlelia.Dorlavan.Core
 
                     // A malformed Base64 string leaves the picture unset rather than failing the
                     // screen.
-                    ProfilePictureData = System.Convert.FromBase64String(result.Data); 
+                    ProfilePictureData = Convert.FromBase64String(result.Data); 
                 }
                 catch (Exception)
                 {

@@ -128,7 +128,7 @@ namespace Torlelia.Dorlavan.Core
                         FileName = MediaItem.FullFileName,
                         Length = fileInfo.Length,
                         MimeType = MimeTypes.GetMimeType(MediaItem.FullFileName),
-                        TreatmentEpisodeId = treatmentEpisodeId == 0 ? new int?() : treatmentEpisodeId
+                        TreatmentEpisodeId = treatmentEpisodeId == 0 ? null : treatmentEpisodeId
                     };
                     
                     var result = await _dataService.AnnounceMediaUpload(MediaItem.Patient?.Id, mediaId, announcement);

@@ -97,18 +97,18 @@ namespace Torlelia.Dorlavan.Droid
         protected override void OnPause()
         {
             base.OnPause();
-            if (ViewModel is BaseViewModel)
+            if (ViewModel is BaseViewModel baseViewModel)
             {
-                (ViewModel as BaseViewModel).OnViewHide();
+                baseViewModel.OnViewHide();
             }
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            if (ViewModel is BaseViewModel)
+            if (ViewModel is BaseViewModel baseViewModel)
             {
-                (ViewModel as BaseViewModel).OnViewShow();
+                baseViewModel.OnViewShow();
             }
         }
     }

@@ -40,9 +40,9 @@ namespace Torlelia.Dorlavan.Droid
         public override void OnResume()
         {
             base.OnResume();
-            if (ViewModel is BaseViewModel && _toolbar != null)
+            if (ViewModel is BaseViewModel baseViewModel && _toolbar != null)
             {
-                _toolbar.Title = (ViewModel as BaseViewModel).Title;
+                _toolbar.Title = baseViewModel.Title;
             }
         }
 

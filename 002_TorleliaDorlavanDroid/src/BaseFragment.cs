@@ -16,18 +16,18 @@ namespace Torlelia.Dorlavan.Droid
         public override void OnPause()
         {
             base.OnPause();
-            if (ViewModel is BaseViewModel)
+            if (ViewModel is BaseViewModel baseViewModel)
             {
-                (ViewModel as BaseViewModel).OnViewHide();
+                baseViewModel.OnViewHide();
             }
         }
 
         public override void OnResume()
         {
             base.OnResume();
-            if (ViewModel is BaseViewModel)
+            if (ViewModel is BaseViewModel baseViewModel)
             {
-                (ViewModel as BaseViewModel).OnViewShow();
+                baseViewModel.OnViewShow();
             }
         }
     }

@@ -116,9 +116,8 @@ namespace Torlelia.Dorlavan.Droid
             
             // RecurrenceId carries the AppointmentView, and only it gives access to the location
             // colour.
-            if (e.Appointment.RecurrenceId is AppointmentView)
+            if (e.Appointment.RecurrenceId is AppointmentView appointmentView)
             {
-                var appointmentView = e.Appointment.RecurrenceId as AppointmentView;
                 if (!string.IsNullOrEmpty(appointmentView.Appointment?.LocationColor))
                 {
                     LinearLayout containerLayout = new LinearLayout(Context);
@@ -143,9 +142,9 @@ namespace Torlelia.Dorlavan.Droid
         {
             // The selected date is set for every tap, including taps on appointments.
             ViewModel.SelectedDate = ScheduleHelper.ConvertToNullableDateTime(e.Calendar);
-            if (e.Appointment is AppointmentView)
+            if (e.Appointment is AppointmentView appointmentView)
             {
-                ViewModel.SelectAppointmentAction((e.Appointment as AppointmentView).Appointment);
+                ViewModel.SelectAppointmentAction(appointmentView.Appointment);
             }
             else
             {

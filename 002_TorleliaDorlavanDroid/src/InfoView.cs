@@ -15,9 +15,9 @@ namespace Torlelia.Dorlavan.Droid
     {
         protected override int FragmentId => Resource.Layout.InfoView;
 
-        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            Android.Views.View view = base.OnCreateView(inflater, container, savedInstanceState);
+            View view = base.OnCreateView(inflater, container, savedInstanceState);
 
             // Every time the view is created the data is reloaded, including when the fragment is
             // re-shown.

@@ -20,14 +20,14 @@ namespace Torlelia.Dorlavan.Droid
     {
         protected override int FragmentId => Resource.Layout.MediaView;
 
-        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Bundle savedInstanceState)
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             // The view model calls back into these delegates, so they are set before the base
             // inflates the view and before the refresh runs.
             ViewModel.OpenMediaItem = OpenMediaItem;
             ViewModel.SaveMediaItem = SaveMediaItem;
 
-            Android.Views.View view = base.OnCreateView(inflater, container, savedInstanceState);
+            View view = base.OnCreateView(inflater, container, savedInstanceState);
 
             ViewModel.RefreshCommand.Execute();
 
@@ -74,7 +74,7 @@ namespace Torlelia.Dorlavan.Droid
                         {
                             // Overwrite is true, so saving the same file name twice replaces the
                             // earlier copy.
-                            System.IO.File.Copy(media.Path, filePath, true);
+                            File.Copy(media.Path, filePath, true);
 
                             Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
                             Android.Net.Uri contentUri = Android.Net.Uri.FromFile(new Java.IO.File(filePath));

@@ -58,7 +58,7 @@ namespace Torlelia.Dorlavan.Droid
             radius = this.Width / 2;
             rect = new RectF(0, 0, this.Width, this.Height);
             path.Reset();
-            path.AddRoundRect(rect, radius, radius, Android.Graphics.Path.Direction.Cw);
+            path.AddRoundRect(rect, radius, radius, Path.Direction.Cw);
             canvas.ClipPath(path);
             base.OnDraw(canvas);
         }

@@ -16,7 +16,7 @@ namespace Torlelia.Dorlavan.Droid.Views
     {
         private EditText _txtField;
 
-        protected override void OnCreate(Android.OS.Bundle bundle)
+        protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
             this.SetContentView(Resource.Layout.PincodeValidationView);

@@ -26,7 +26,7 @@ namespace Torlelia.Dorlavan.Droid.Views
             {
                 webview.SetWebViewClient(new TermsOfUseWebViewClient(ViewModel));
                 webview.Settings.JavaScriptEnabled = true;
-                webview.Settings.SetPluginState(Android.Webkit.WebSettings.PluginState.On);
+                webview.Settings.SetPluginState(WebSettings.PluginState.On);
                 // The terms URL is escaped because it is passed as a query parameter to the
                 // embedded document viewer.
                 webview.LoadUrl("https://docs.google.com/gview?toolbar=hide&embedded=true&url=" + System.Uri.EscapeDataString($"{ViewModel.Url}"));
