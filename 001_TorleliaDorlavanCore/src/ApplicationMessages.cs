@@ -29,7 +29,7 @@ namespace Torlelia.Dorlavan.Core
         {
             CleanLogOut,
             LogOut,
-        };
+        }
     }
 
 }

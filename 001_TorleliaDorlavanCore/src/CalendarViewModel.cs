@@ -147,9 +147,6 @@ namespace Torlelia.Dorlavan.Core
                         }
                     }
                 }
-
-                // Reset so a failed dequeue on the next pass is not mistaken for this task.
-                task = null;
             }
         }
 
@@ -324,8 +321,6 @@ namespace Torlelia.Dorlavan.Core
                 return Appointments.Where(a => a.StartDate >= start && a.StartDate <= end).ToList();
             }
         }
-
-        private static DateTime _selectedDate = DateTime.Now;
 
         public enum SchedulerView
         {

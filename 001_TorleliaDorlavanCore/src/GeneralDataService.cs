@@ -115,7 +115,7 @@ namespace Torlelia.Dorlavan.Core
             var result = await GetAppointmentTypes().GetDataOnSuccess();
             // An empty list counts as failure, so GetDefaultAppointmentType reports it as an error
             // instead of returning a null type.
-            if (result == null || result?.Count == 0)
+            if (result == null || result.Count == 0)
                 return Result<List<AppointmentType>>.FailedResult("Er zijn geen afspraaktypes bekend.");
 
             // An unknown kind id gives a successful empty list.

@@ -160,7 +160,7 @@ namespace Torlelia.Dorlavan.Core
         [Headers("Authorization: Bearer")]
         Task<Result> UpdateAppointment(string appointmentId, [Body] Appointment appointment);
 
-        #region Newly added Chunk Upload APi
+        #region Chunk upload API
 
         /// <summary>
         /// First step of a chunked upload: announce the file before any chunk is sent.

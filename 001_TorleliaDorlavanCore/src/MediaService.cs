@@ -78,8 +78,8 @@ namespace Torlelia.Dorlavan.Core
         public Result<int> GetToDoMediaItemsCount()
         {
             var items = GetToDoMediaItems();
-            // Because of the null-conditional, a null list falls through to the zero result.
-            if (items?.Count != null)
+            // A null list falls through to the zero result.
+            if (items != null)
             {
                 return Result<int>.SuccessResult(items.Count);
             }
@@ -189,7 +189,7 @@ namespace Torlelia.Dorlavan.Core
         public Task TriggerUploadTask()
         {
             if (_schedulingTask == null
-                || ((_schedulingTask.IsCompleted || _schedulingTask.IsFaulted || _schedulingTask.IsCanceled) && _schedulingTask.Status != TaskStatus.Running))
+                || _schedulingTask.IsCompleted)
             {
                 // The old source is disposed only after its task has finished, so no running loop
                 // still depends on its token.
@@ -310,7 +310,7 @@ namespace Torlelia.Dorlavan.Core
                 // Any failure, including in stopping the upload or deleting the record, is turned
                 // into a failed Result instead of being thrown. The loading dialog is still
                 // hidden.
-                return Result.FailedResult($"Het is verwijderen is mislukt.", e);
+                return Result.FailedResult("Het is verwijderen is mislukt.", e);
             }
         }
     }

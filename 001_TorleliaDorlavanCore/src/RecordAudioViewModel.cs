@@ -33,9 +33,8 @@ namespace Torlelia.Dorlavan.Core
 			// The result is cancelled only when the view is truly finishing and no result was set,
 			// so closing after Add keeps the recorded file.
 			if (viewFinishing && CloseCompletionSource != null &&
-				!CloseCompletionSource.Task.IsCompleted &&
-				!CloseCompletionSource.Task.IsFaulted)
-				CloseCompletionSource?.TrySetCanceled();
+				!CloseCompletionSource.Task.IsCompleted)
+				CloseCompletionSource.TrySetCanceled();
 
 			base.ViewDestroy(viewFinishing);
 		}

@@ -48,8 +48,8 @@ namespace Torlelia.Dorlavan.Core
 			{
 				// Case-insensitive substring filter on the name; types without a name are always
 				// left out.
-				var f = _filter.ToLower();
-				List = dataFromServer.Where(at => !string.IsNullOrEmpty(at.Name) && at.Name.ToLower().Contains(f)).ToList();
+				var filterString = _filter.ToLower();
+				List = dataFromServer.Where(at => !string.IsNullOrEmpty(at.Name) && at.Name.ToLower().Contains(filterString)).ToList();
 			}
 		}
 

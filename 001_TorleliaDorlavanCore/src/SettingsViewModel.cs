@@ -48,7 +48,7 @@ namespace Torlelia.Dorlavan.Core
 
         public string VersionLabelText
         {
-            get { return "Version: " + (MvvmCross.Mvx.Resolve<IAppInfoService>().GetAppVersion()).GetDataOnSuccess(); }
+            get { return "Version: " + MvvmCross.Mvx.Resolve<IAppInfoService>().GetAppVersion().GetDataOnSuccess(); }
         }
 
         public string AppointmentNotoficationsTimeText
@@ -183,7 +183,7 @@ namespace Torlelia.Dorlavan.Core
         {
             // Turning fingerprint login on requires a successful scan first; a failed or cancelled
             // scan leaves the setting off, and the raise below flips the switch back.
-            if (!Settings.UseFingerprintLogin & enabled)
+            if (!Settings.UseFingerprintLogin && enabled)
             {
                 var fingerprint = MvvmCross.Mvx.Resolve<Plugin.Fingerprint.Abstractions.IFingerprint>();
 

@@ -19,7 +19,7 @@ namespace Torlelia.Dorlavan.Core
         /// Idle time is checked every 20 seconds, so a logout fires up to that long after the
         /// limit.
         /// </summary>
-        private TimeSpan _checkActivityTimeOut = TimeSpan.FromSeconds(20);
+        private TimeSpan _checkActivityInterval = TimeSpan.FromSeconds(20);
 
         private TimeOutHelper()
         {
@@ -81,7 +81,7 @@ namespace Torlelia.Dorlavan.Core
                     // current delay.
                     while (!logOut && !_stopActivityTimer)
                     {
-                        await Task.Delay(_checkActivityTimeOut);
+                        await Task.Delay(_checkActivityInterval);
                         logOut = ShouldLogOut();
                     }
 

@@ -16,18 +16,18 @@ namespace Torlelia.Dorlavan.Core
         private Task _uploadingTask;
 
         private readonly IDatabaseService _databaseService;
-        private readonly IPatientDataService _dataService;
+        private readonly IPatientDataService _patientDataService;
         
         private CancellationTokenSource _internalCancelTokenSource = new CancellationTokenSource();
 
         private CancellationTokenSource _cancelTokenSource = new CancellationTokenSource();
 
-        public UploadTask(MediaItemStorage mediaItem, IDatabaseService databaseService, IPatientDataService dataService)
+        public UploadTask(MediaItemStorage mediaItem, IDatabaseService databaseService, IPatientDataService patientDataService)
         {
             MediaItem = mediaItem;
 
             _databaseService = databaseService;
-            _dataService = dataService;
+            _patientDataService = patientDataService;
         }
 
         public MediaItemStorage MediaItem { get; private set; }
@@ -37,8 +37,7 @@ namespace Torlelia.Dorlavan.Core
             // A new run starts only when there is no task or the previous one has finished,
             // faulted or been cancelled; otherwise the running task is returned, so concurrent
             // callers share one upload.
-            if (_uploadingTask == null ||
-                ((_uploadingTask.IsCompleted || _uploadingTask.IsFaulted || _uploadingTask.IsCanceled) && _uploadingTask.Status != TaskStatus.Running))
+            if (_uploadingTask == null || _uploadingTask.IsCompleted)
             {
 
                 _cancelTokenSource?.Dispose();
@@ -131,7 +130,7 @@ namespace Torlelia.Dorlavan.Core
                         TreatmentEpisodeId = treatmentEpisodeId == 0 ? null : treatmentEpisodeId
                     };
                     
-                    var result = await _dataService.AnnounceMediaUpload(MediaItem.Patient?.Id, mediaId, announcement);
+                    var result = await _patientDataService.AnnounceMediaUpload(MediaItem.Patient?.Id, mediaId, announcement);
                     // On a failed announcement the status stays Announcing, the upload block below
                     // is skipped, and the next run retries the announcement.
                     if (result.Success)
@@ -161,7 +160,7 @@ namespace Torlelia.Dorlavan.Core
                             MediaItem.Status = MediaUploadStatus.Uploading;
                             UpdateMediaItem();
 
-                            var statusResult = await _dataService.GetMediaUploadStatus(MediaItem.Patient?.Id, MediaItem.MediaId);
+                            var statusResult = await _patientDataService.GetMediaUploadStatus(MediaItem.Patient?.Id, MediaItem.MediaId);
 
                             if (statusResult.Success)
                             {
@@ -197,7 +196,7 @@ namespace Torlelia.Dorlavan.Core
                                     // is assumed to be filled completely.
                                     await fileStream.ReadAsync(block, 0, blockSize);
 
-                                    var uploadResult = await _dataService.UploadMedia(MediaItem.Patient?.Id, MediaItem.MediaId, currentChunk, block);
+                                    var uploadResult = await _patientDataService.UploadMedia(MediaItem.Patient?.Id, MediaItem.MediaId, currentChunk, block);
                                     
                                     // Progress is computed from the bytes left before this chunk,
                                     // e.g. 2500 of 10000 remaining gives 75.

@@ -170,7 +170,7 @@ namespace Torlelia.Dorlavan.Droid
 
         private void _schedule_VisibleDatesChanged(object sender, VisibleDatesChangedEventArgs e)
         {
-            List<DateTime>? visibleDates = e.VisibleDates?.Select(d => ScheduleHelper.ConvertToDateTime(d).Date)?.ToList();
+            List<DateTime> visibleDates = e.VisibleDates?.Select(d => ScheduleHelper.ConvertToDateTime(d).Date).ToList();
             if(visibleDates != null)
             {
                 ViewModel.UpdateVisibleDates(visibleDates);
@@ -235,7 +235,7 @@ namespace Torlelia.Dorlavan.Droid
                     
                     // The middle visible date is used as the reference. For example, 7 visible
                     // dates skip 3, which gives the fourth date.
-                    DateTime middleDate = ScheduleHelper.ConvertToDateTime(_schedule.VisibleDates.Skip((int)Math.Floor((double)_schedule.VisibleDates.Count / 2)).FirstOrDefault());
+                    DateTime middleDate = ScheduleHelper.ConvertToDateTime(_schedule.VisibleDates.Skip(_schedule.VisibleDates.Count / 2).FirstOrDefault());
                     var viewAppointments = ViewModel.GetViewAppointments(middleDate, currentView);
                     if (viewAppointments == null)
                     {

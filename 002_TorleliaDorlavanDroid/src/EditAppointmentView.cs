@@ -58,7 +58,7 @@ namespace Torlelia.Dorlavan.Droid
         /// </summary>
         private void ShowDatePicker(DateTime? date, Action<DateTime> onOkCallback)
         {
-            if (date.HasValue == false)
+            if (!date.HasValue)
             {
                 date = DateTime.Now;
             }
@@ -106,7 +106,7 @@ namespace Torlelia.Dorlavan.Droid
         /// The date step keeps the earlier hour and minute and then opens the time picker; the
         /// callback fires only after a time is set.
         /// </summary>
-        public void OnDateSet(DatePickerDialog p0, int year, int month, int day)
+        public void OnDateSet(DatePickerDialog view, int year, int month, int day)
         {
             _dateTime = new DateTime(year, month + 1, day, _dateTime.Hour, _dateTime.Minute, 0);
 

@@ -18,7 +18,6 @@ namespace Torlelia.Dorlavan.Droid
     [Android.Runtime.Register("torlelia.dorlavan.droid.fragments.MenuFragment")]
     public class MenuView : BaseContentFragment<MenuViewModel>, NavigationView.IOnNavigationItemSelectedListener
     {
-        private MvxSubscriptionToken menuMessageToken;
         private NavigationView navigationView;
         private IMenuItem previousMenuItem;
 
