@@ -61,7 +61,7 @@ namespace StandIn
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
             {
-                foreach (var candidate in new[] { Path.Combine(dir.FullName, name), Path.Combine(dir.FullName, "002_TorleliaDorlavanDroid", name) })
+                foreach (var candidate in new[] { Path.Combine(dir.FullName, name), Path.Combine(dir.FullName, "TorleliaDorlavanDroid", name) })
                 {
                     if (Directory.Exists(Path.Combine(candidate, "layout"))) return candidate;
                 }
