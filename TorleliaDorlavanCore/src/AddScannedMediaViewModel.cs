@@ -71,7 +71,7 @@ namespace Torlelia.Dorlavan.Core
                 // touches the others' files.
                 page.DeleteMediaCommand = new MvxAsyncCommand(async () => 
                 {
-                    await DeletePage(media);
+                    await DeletePageFile(media);
 
                     // Removal happens after the file delete finishes; renumbering then runs on the
                     // shrunken list.
@@ -113,7 +113,7 @@ namespace Torlelia.Dorlavan.Core
         /// Runs on a background thread; an IOException is swallowed so a missing or locked temp
         /// file does not stop the caller.
         /// </summary>
-        Task DeletePage(MediaItemStorage media)
+        Task DeletePageFile(MediaItemStorage media)
         {
             return Task.Run(() => 
             {
@@ -181,7 +181,7 @@ namespace Torlelia.Dorlavan.Core
             // Alle temp pagina's weggooien
             foreach (var item in Pages)
             {
-                await DeletePage(item.MediaItem);
+                await DeletePageFile(item.MediaItem);
             }
 
             _mediaService.AddMediaItemToUploadQueue(_media);
@@ -197,7 +197,7 @@ namespace Torlelia.Dorlavan.Core
             UserDialogs.Instance.ShowLoading();
             foreach (var item in Pages)
             {
-                await DeletePage(item.MediaItem);
+                await DeletePageFile(item.MediaItem);
             }
             UserDialogs.Instance.HideLoading();
 

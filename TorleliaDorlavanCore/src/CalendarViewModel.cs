@@ -247,12 +247,12 @@ namespace Torlelia.Dorlavan.Core
             // The keep window is two months either side of the visible months; e.g. visible June
             // gives a window of April to August, and loaded months on or beyond those bounds are
             // unloaded.
-            var firstVisibleDate = months.Select(d => d.AsDateTime.AddMonths(-2)).OrderBy(d => d).FirstOrDefault();
-            var lastVisibleDate = months.Select(d => d.AsDateTime.AddMonths(2)).OrderBy(d => d).LastOrDefault();
+            var keepWindowStart = months.Select(d => d.AsDateTime.AddMonths(-2)).OrderBy(d => d).FirstOrDefault();
+            var keepWindowEnd = months.Select(d => d.AsDateTime.AddMonths(2)).OrderBy(d => d).LastOrDefault();
 
             lock (_queueLock)
             {
-                var removableDateMonths = _loadedDateMonths.Where(m => m.AsDateTime <= firstVisibleDate || m.AsDateTime >= lastVisibleDate).ToList();
+                var removableDateMonths = _loadedDateMonths.Where(m => m.AsDateTime <= keepWindowStart || m.AsDateTime >= keepWindowEnd).ToList();
                 Sharpnado.Tasks.TaskMonitor.Create(EnqueueLoadDatesTask(removableDateMonths, false));
             }
         }

@@ -17,11 +17,11 @@ namespace Torlelia.Dorlavan.Core {
         /// Copies of the journal's fields taken at Prepare, used both to detect changes and to undo
         /// them on cancel.
         /// </summary>
-        private string value1;
-        private string value2;
-        private string value3;
-        private string value4;
-        private string description;
+        private string originalValue1;
+        private string originalValue2;
+        private string originalValue3;
+        private string originalValue4;
+        private string originalDescription;
 
         public EditPatientJournalViewModel() {
 
@@ -32,11 +32,11 @@ namespace Torlelia.Dorlavan.Core {
             this.CurrentJournal = this.Argument;
 
             if(this.CurrentJournal != null) {
-                this.description = this.CurrentJournal.Description;
-                this.value1 = this.CurrentJournal.Value1;
-                this.value2 = this.CurrentJournal.Value2;
-                this.value3 = this.CurrentJournal.Value3;
-                this.value4 = this.CurrentJournal.Value4;
+                this.originalDescription = this.CurrentJournal.Description;
+                this.originalValue1 = this.CurrentJournal.Value1;
+                this.originalValue2 = this.CurrentJournal.Value2;
+                this.originalValue3 = this.CurrentJournal.Value3;
+                this.originalValue4 = this.CurrentJournal.Value4;
             }
         }
 
@@ -46,11 +46,11 @@ namespace Torlelia.Dorlavan.Core {
             if(CurrentJournal != null) {
                 // Edits are bound straight onto CurrentJournal, so comparing with the copies shows
                 // whether anything changed.
-                if(!string.Equals(this.description, this.CurrentJournal.Description) 
-                    || !string.Equals(this.value1, this.CurrentJournal.Value1)
-                    || !string.Equals(this.value2, this.CurrentJournal.Value2)
-                    || !string.Equals(this.value3, this.CurrentJournal.Value3)
-                    || !string.Equals(this.value4, this.CurrentJournal.Value4)
+                if(!string.Equals(this.originalDescription, this.CurrentJournal.Description) 
+                    || !string.Equals(this.originalValue1, this.CurrentJournal.Value1)
+                    || !string.Equals(this.originalValue2, this.CurrentJournal.Value2)
+                    || !string.Equals(this.originalValue3, this.CurrentJournal.Value3)
+                    || !string.Equals(this.originalValue4, this.CurrentJournal.Value4)
                 ) {
                     if(await UserDialogs.Instance.ConfirmAsync("Wilt u de gemaakte wijzigingen opslaan?", null, "Ja", "Nee", null)) {
                         this.SaveCommand.Execute();
@@ -66,11 +66,11 @@ namespace Torlelia.Dorlavan.Core {
 
         public IMvxCommand CancelCommand => new MvxCommand(() => {
             if(this.CurrentJournal != null) {
-                this.CurrentJournal.Value1 = this.value1;
-                this.CurrentJournal.Value2 = this.value2;
-                this.CurrentJournal.Value3 = this.value3;
-                this.CurrentJournal.Value4 = this.value4;
-                this.CurrentJournal.Description = this.description;
+                this.CurrentJournal.Value1 = this.originalValue1;
+                this.CurrentJournal.Value2 = this.originalValue2;
+                this.CurrentJournal.Value3 = this.originalValue3;
+                this.CurrentJournal.Value4 = this.originalValue4;
+                this.CurrentJournal.Description = this.originalDescription;
             }
             this.NavigationService.Close(this);
         });

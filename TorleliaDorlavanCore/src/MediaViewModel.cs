@@ -118,9 +118,7 @@ namespace Torlelia.Dorlavan.Core
                     Mvx.Resolve<IMediaService>().ReUploadItem(data);
                     break;
                 case DELETE:
-                    // The second argument is passed as true here; its meaning is decided by the
-                    // media service.
-                    Mvx.Resolve<IMediaService>().DeleteItem(data, true);
+                    Mvx.Resolve<IMediaService>().DeleteItem(data, showLoading: true);
                     break;
             }
         });
