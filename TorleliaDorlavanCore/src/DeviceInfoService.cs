@@ -43,8 +43,8 @@ namespace Torlelia.Dorlavan.Core
             if (_cachedDeviceInfo == null)
             {
                 Result<DeviceInfo> info = await MvvmCross.Mvx.Resolve<IGeneralDataService>().GetDeviceInfo(DeviceId);
-                // ERROR_CODE_DEVICE_NOT_FOUND from the lookup starts registration of a new record; any other
-                // result is returned as is.
+                // ERROR_CODE_DEVICE_NOT_FOUND from the lookup starts registration of a new record;
+                // any other result is returned as is.
                 if (!info.Success && info.ErrorCode == ResultErrorCodes.ERROR_CODE_DEVICE_NOT_FOUND)
                 {
                     DeviceInfo newDevice = new DeviceInfo();

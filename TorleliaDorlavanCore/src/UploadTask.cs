@@ -85,9 +85,9 @@ namespace Torlelia.Dorlavan.Core
             {
                 if (_uploadingTask != null)
                 {
-                    if (_uploadingTask.IsCompleted || _uploadingTask.IsFaulted || _uploadingTask.IsCanceled)
+                    if (_uploadingTask.IsCompleted)
                     {
-                        return _uploadingTask.Status != TaskStatus.Running;
+                        return true;
                     }
                 }
 
